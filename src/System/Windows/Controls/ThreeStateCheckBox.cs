@@ -1,0 +1,85 @@
+using System;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Components;
+using WpfLayout;
+using WpfLayout.Blazor;
+
+namespace System.Windows.Controls
+{
+	public class ThreeStateCheckBox : CheckBox
+	{
+		bool? IsCheckedField;
+
+		public Binding<bool?> IsCheckedBindingResolved { get; set; } = Binding<bool?>.None;
+
+		/// <summary>
+		/// Both bindings use the label "CheckBox.IsChecked" and accept null for indeterminate.
+		/// </summary>
+		protected override async Task ParseIsCheckedBinding()
+		{
+			IsCheckedBindingResolved = await BindingTree.ParsedBinding<bool?>( Parent, DataContext, IsCheckedBinding, WriteIsChecked, ReadIsChecked, 1, "CheckBox.IsChecked" );
+		}
+
+		protected override async Task InitializeIsCheckedBinding()
+		{
+			// The state is set to indeterminate first, then overwritten by the source value if a
+			// binding exists.
+			await SetIndeterminate();
+
+			await InvokeAsync( () => BindingTree.UpdatePropertyFromSource( IsCheckedBindingResolved ) );
+		}
+
+		protected override void InitIsCheckedField( bool? value )
+		{
+			if( IsFirstInit )
+				IsCheckedField = value;
+		}
+
+		public override bool? IsChecked
+		{ get => IsCheckedField;
+		  set { if( IsCheckedField != value )
+		        {
+					IsCheckedField = value;
+
+					// Source is updated before events fire so handlers reading the bound data see
+					// the new state.
+					BindingTree.UpdateSourceFromProperty( IsCheckedBindingResolved );
+
+					NotifyChange();
+				}
+			}
+		}
+
+		public bool? ReadIsChecked()
+		{ return IsCheckedField; }
+
+		/// <summary>
+		/// Events fire even when the value is unchanged, so every source push raises Checked,
+		/// Unchecked or Indeterminate.
+		/// </summary>
+		public void WriteIsChecked( bool? value )
+		{
+			if( IsCheckedField != value )
+			{
+				IsCheckedField = value;
+
+				TaskDispatcher.StateHasChangedAsync( this );
+			}
+
+			NotifyChange();
+		}
+
+		void NotifyChange()
+		{
+			if( IsCheckedField.HasValue )
+			{
+				if( IsCheckedField.Value )
+					NotifyChecked();
+				else
+					NotifyUnchecked();
+			}
+			else
+				NotifyIndeterminate();
+		}
+	}
+}
