@@ -298,6 +298,8 @@ namespace CustomControls
 
         public void ClearSelection()
         {
+            SelectedCell = null;
+            TaskDispatcher.StateHasChangedAsync(this);
         }
 
         public void OnPanelMouseDown(EyeCircleCell cell)

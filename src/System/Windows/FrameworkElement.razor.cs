@@ -75,9 +75,9 @@ namespace System.Windows
         protected virtual async Task FirstInit(IFrameworkElementParent parent)
         {
             parent?.AddChild(this);
-            // The element counts as docked only when its parent is a DockPanelContainer whose own
-            // parent exists with a Dock other than "None".
-            this.IsParentDock = (parent is DockPanelContainer) && (parent as DockPanelContainer).Parent != null && (parent as DockPanelContainer).Parent.Dock != "None";
+            // The element counts as docked only when its parent is a DockPanelContainer inside a
+            // DockPanel, with a Dock other than "None".
+            this.IsParentDock = (parent is DockPanelContainer) && (parent as DockPanelContainer).Parent != null && (parent as DockPanelContainer).Dock != "None";
 
             // The data context is taken from the parent before any binding is parsed, because each
             // binding resolves against it.

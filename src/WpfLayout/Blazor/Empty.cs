@@ -26,7 +26,7 @@ namespace WpfLayout.Blazor
             {
                 BackgroundBindingResolved =
                     await BindingTree.ParsedBinding( Parent, DataContext, BackgroundBinding,
-                                                    WriteBackground, ReadBackground, LogLevel, "Empty.Background"
+                                                    WriteBackground, ReadBackground, 1, "Empty.Background"
                                                   );
                 await InvokeAsync(() => BindingTree.UpdatePropertyFromSource(BackgroundBindingResolved));
             }

@@ -149,6 +149,7 @@ namespace CustomControls
         Closed,
         Mixed,
         Empty,
+        NormalRight,
     }
 }
 namespace WpfLayout

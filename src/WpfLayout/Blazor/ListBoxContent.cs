@@ -156,7 +156,7 @@ namespace WpfLayout.Blazor
             {
                 // Horizontal orientation lays items out in a row; any other orientation stacks
                 // them in a column.
-                string style = (ParentListBox.PanelOrientation == System.Windows.Controls.Orientation.Horizontal)?
+                string style = (ParentListBox.PanelOrientation == WpfLayout.Blazor.Orientation.Horizontal)?
                     "row":
                     "column";
 

@@ -39,7 +39,7 @@ namespace System.Windows.Controls
 
                 },
                 () => ReadBackground(),
-                FrameLevels.LayoutContainer,
+                1,
                 "Border.Background"
                 );
                 // Pushes the bound source value into Background once, so the first render uses the

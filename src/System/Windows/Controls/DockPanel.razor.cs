@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
@@ -42,6 +44,15 @@ public class DockPanel : Panel
 		StateHasChanged();
 	}
 
+	/// <summary>
+	/// Registers a child wrapper, in markup order, then re-renders.
+	/// </summary>
+	public void AddContent(DockPanelContainer container)
+	{
+		Containers.Add(container);
+		AddContent();
+	}
+
 	#endregion ------------------------------------------------------------------------------------
 
 	#region Properties ----------------------------------------------------------------------------
@@ -49,6 +60,66 @@ public class DockPanel : Panel
 	// Type
 
 	protected override string DisplayType => string.Empty;
+
+	// Layout
+
+	private readonly List<DockPanelContainer> Containers = new();
+
+	/// <summary>
+	/// The child that fills what the docked ones leave: the last one, while LastChildFill.
+	/// </summary>
+	private int FillIndex => LastChildFill ? Containers.Count - 1 : -1;
+
+	/// <summary>
+	/// An undocked child that does not fill docks left, as in WPF.
+	/// </summary>
+	private string DockOf(int index) => Containers[index].Dock == "None" ? "Left" : Containers[index].Dock;
+
+	private int DockCount(string dock) => Enumerable.Range(0, Containers.Count).Count(i => i != FillIndex && DockOf(i) == dock);
+
+	/// <summary>
+	/// One auto track for each child docked on a side, and a 1fr track for the middle.
+	/// </summary>
+	public override string RawStyle =>
+		$"grid-template-columns: {Tracks(DockCount("Left"), DockCount("Right"))}; grid-template-rows: {Tracks(DockCount("Top"), DockCount("Bottom"))}; " + base.RawStyle;
+
+	private static string Tracks(int before, int after) => string.Join(" ", Enumerable.Repeat("auto", before).Append("1fr").Concat(Enumerable.Repeat("auto", after)));
+
+	/// <summary>
+	/// The grid area of a child: each docked child takes the next track on its side of what the
+	/// children before it left, and the filling child takes the rest.
+	/// </summary>
+	public string CellStyle(DockPanelContainer container)
+	{
+		int index = Containers.IndexOf(container);
+		if (index < 0)
+			return string.Empty;
+
+		int columns = DockCount("Left") + 1 + DockCount("Right"), rows = DockCount("Top") + 1 + DockCount("Bottom");
+		int left = 1, right = columns + 1, top = 1, bottom = rows + 1;
+		for (int i = 0; i < index; i++)
+		{
+			if (i == FillIndex)
+				continue;
+			switch (DockOf(i))
+			{
+				case "Left": left++; break;
+				case "Right": right--; break;
+				case "Top": top++; break;
+				case "Bottom": bottom--; break;
+			}
+		}
+
+		switch (index == FillIndex ? "Fill" : DockOf(index))
+		{
+			case "Left": right = left + 1; break;
+			case "Right": left = right - 1; break;
+			case "Top": bottom = top + 1; break;
+			case "Bottom": top = bottom - 1; break;
+		}
+
+		return $"grid-row: {top} / {bottom}; grid-column: {left} / {right}; ";
+	}
 
 	#endregion ------------------------------------------------------------------------------------
 

@@ -154,10 +154,10 @@ namespace System.Windows.Controls
             {
                 // Only a collection of strings gives a non-empty value; items are joined with ';',
                 // for example ["A","B"] gives "A;B".
-                if (ItemsSourceField is ICollection<string> field)
+                if (ItemsSourceField is ICollection<string> collection)
                 {
                     string result = string.Empty;
-                    foreach (string item in field)
+                    foreach (string item in collection)
                     {
                         if (result.Length > 0)
                         {

@@ -35,7 +35,7 @@ public class ToolTip: ComponentBase, IResource
 	#region Properties ----------------------------------------------------------------------------
 
 	[CascadingParameter]
-	public Resources Parent { get; set; }
+	public WpfLayout.Blazor.Resources Parent { get; set; }
 
 	[Parameter]
 	public string Key { get; set; } = string.Empty;

@@ -15,7 +15,7 @@ namespace System.Windows.Data
         public List<object> Items { get; } = new List<object>(); 
 
         [CascadingParameter]
-        public Resources Parent { get; set; }
+        public WpfLayout.Blazor.Resources Parent { get; set; }
 
         [Parameter] 
         public RenderFragment ChildContent { get; set; }
