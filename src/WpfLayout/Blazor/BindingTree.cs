@@ -98,8 +98,14 @@ namespace WpfLayout.Blazor
                 }
             };
 
-            // The reader pushes default(T) to the target rather than a value read from the source.
-            Action reader = () => writeProperty(default!);
+            // The reader reads the source value along the path (the data context itself for an
+            // empty path), converts it and pushes it to the target.
+            Action reader = () =>
+            {
+                object? value = Source.Count > 0 ? GetValueFromPropertyPath(Source, dataContext) : dataContext;
+                object? converted = dataConverter!.Convert(value, typeof(T), dataConverterParameter, System.Globalization.CultureInfo.CurrentCulture);
+                writeProperty(converted is T typed ? typed : converted is null ? default! : (T)System.Convert.ChangeType(converted, Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T), System.Globalization.CultureInfo.InvariantCulture));
+            };
             Binding<T> binding = new Binding<T>(
                                         propertyPath,
                                         Converter,
@@ -136,17 +142,11 @@ namespace WpfLayout.Blazor
         {
             if (source is INotifyPropertyChanged notifySource)
             {
+                // The event is subscribed once per source: OnPropertyChanged serves every binding
+                // of the source.
                 if (!BindingTable.ContainsKey(notifySource))
                 {
                     BindingTable.Add(notifySource, new List<IBinding>());
-                }
-
-                var propertyPath = binding.PropertyPath;
-                // The event is subscribed only for the first binding with a given path on a
-                // source, so OnPropertyChanged is not attached twice for the same path.
-                bool hasHandler = BindingTable[notifySource].Exists(item => item.PropertyPath.Equals(propertyPath));
-                if (!hasHandler)
-                {
                     notifySource.PropertyChanged += OnPropertyChanged;
                 }
 

@@ -118,7 +118,7 @@ namespace WpfLayout.Blazor
         {
             // Loaded only once every item container has reported its template and the first render
             // has happened; the parent is notified once.
-            if (!IsLoaded && IsRendered && (AttachedTemplateTable.Count == ItemContainerList.Count))
+            if (!IsLoaded && IsRendered && (AttachedTemplateTable.Count == ItemContainerList.FindAll(container => container.HasTemplate).Count))
             {
                 IsLoaded = true;
                 ParentComboBox.NotifyChildLoaded();

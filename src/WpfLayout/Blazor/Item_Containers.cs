@@ -10,8 +10,8 @@ using Microsoft.AspNetCore.Components.Web;
 namespace WpfLayout.Blazor
 {
   /// <summary>
-  /// Record whose equality and hash are written out. Template and Index are part of both, so
-  /// setting either changes the container's hash.
+  /// Record whose equality and hash are written out. Template and Index are part of equality but
+  /// not of the hash.
   /// </summary>
   public record ItemContainer<TItem> : IItemContainer where TItem : class
   {
@@ -179,7 +179,7 @@ namespace WpfLayout.Blazor
       builder.Append(", Template = ");
       builder.Append(Template);
       builder.Append(", HostType = ");
-      builder.Append(HostType);
+      builder.Append(HasTemplate ? HostType : null);
       builder.Append(", ParameterDictionary = ");
       builder.Append(ParameterDictionary);
       builder.Append(", Index = ");
@@ -190,8 +190,9 @@ namespace WpfLayout.Blazor
     public override int GetHashCode()
     {
         // Dictionary and List members hash by reference, so only containers sharing the same
-        // collection instances can be equal.
-        return (((((((EqualityComparer<Type>.Default.GetHashCode(EqualityContract) * -1521134295 + EqualityComparer<ItemContainerGenerator<TItem>>.Default.GetHashCode(Generator)) * -1521134295 + EqualityComparer<TItem>.Default.GetHashCode(Item)) * -1521134295 + EqualityComparer<DataTemplate?>.Default.GetHashCode(Template)) * -1521134295 + EqualityComparer<Dictionary<string, object?>>.Default.GetHashCode(ParameterDictionary)) * -1521134295 + EqualityComparer<List<DataTemplate?>>.Default.GetHashCode(CellTemplateList)) * -1521134295 + EqualityComparer<List<Dictionary<string, object?>>>.Default.GetHashCode(CellParameterDictionaryList)) * -1521134295 + EqualityComparer<int>.Default.GetHashCode(Index));
+        // collection instances can be equal. Template and Index change after an insert, so they
+        // stay out of the hash and a container keeps its place as a dictionary key.
+        return (((((EqualityComparer<Type>.Default.GetHashCode(EqualityContract) * -1521134295 + EqualityComparer<ItemContainerGenerator<TItem>>.Default.GetHashCode(Generator)) * -1521134295 + EqualityComparer<TItem>.Default.GetHashCode(Item)) * -1521134295 + EqualityComparer<Dictionary<string, object?>>.Default.GetHashCode(ParameterDictionary)) * -1521134295 + EqualityComparer<List<DataTemplate?>>.Default.GetHashCode(CellTemplateList)) * -1521134295 + EqualityComparer<List<Dictionary<string, object?>>>.Default.GetHashCode(CellParameterDictionaryList));
     }
 
     public virtual bool Equals(ItemContainer<TItem>? other)

@@ -59,9 +59,10 @@ namespace WpfLayout.Blazor
 
     private void NotifyWhenLoaded()
     {
-      // Loaded is raised once, after the first render and once every container has reported a
-      // template host. An empty list is loaded right after its first render.
-      if (IsLoaded == false && IsRendered == true && AttachedTemplateTable.Count == ItemContainerList.Count)
+      // Loaded is raised once, after the first render and once every templated container has
+      // reported a template host. An empty or untemplated list is loaded right after its first
+      // render.
+      if (IsLoaded == false && IsRendered == true && AttachedTemplateTable.Count == ItemContainerList.FindAll(container => container.HasTemplate).Count)
       {
         IsLoaded = true;
         ParentItemsControl.NotifyContentLoaded();

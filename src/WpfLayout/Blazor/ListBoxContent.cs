@@ -125,7 +125,7 @@ namespace WpfLayout.Blazor
             // Loading completes only when the first render is done and every container has
             // reported a template, for example 3 attached out of 3 containers. NotifyContentLoaded
             // is raised at most once for the lifetime of this component.
-            if (!IsLoaded && IsRendered && AttachedTemplateTable.Count == ItemContainerList.Count)
+            if (!IsLoaded && IsRendered && AttachedTemplateTable.Count == ItemContainerList.FindAll(container => container.HasTemplate).Count)
             {
                 IsLoaded = true;
                 ParentListBox.NotifyContentLoaded();

@@ -101,8 +101,8 @@ namespace WpfLayout.Blazor
         private void NotifyWhenLoaded()
         {
             // The table holds one entry per container, whatever the number of columns, so loading
-            // completes once each row has at least one loaded cell, for example 4 rows out of 4.
-            if (!IsLoaded && IsRendered && AttachedTemplateTable.Count == ItemContainerList.Count)
+            // completes once each row with a templated cell has at least one loaded cell.
+            if (!IsLoaded && IsRendered && AttachedTemplateTable.Count == ItemContainerList.FindAll(container => Enumerable.Range(0, ColumnList.Count).Any(container.HasCellTemplate)).Count)
             {
                 IsLoaded = true;
                 ParentListView.NotifyContentLoaded();

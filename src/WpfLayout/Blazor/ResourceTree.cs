@@ -138,8 +138,8 @@ namespace WpfLayout.Blazor
         }
 
         /// <summary>
-        /// An exact type match wins immediately; otherwise the first key assignable to the
-        /// requested type in dictionary order is used, and only data templates count.
+        /// An exact type match wins immediately; otherwise the first key the requested type is
+        /// assignable to, in dictionary order, is used, and only data templates count.
         /// </summary>
         private static bool TryFindResourceByType(Type type, Dictionary<object, IResource> resourceList, out IResource? resource)
         {
@@ -151,9 +151,9 @@ namespace WpfLayout.Blazor
             {
                 if (kvp.Value is DataTemplate template)
                 {
-                    // A template keyed by a derived type matches a request for its base type, but
+                    // A template keyed by a base type matches a request for a derived type, but
                     // not the reverse.
-                    if (kvp.Key is Type resourceType && resourceType.IsAssignableTo(type))
+                    if (kvp.Key is Type resourceType && type.IsAssignableTo(resourceType))
                     {
                         if (resourceType == type)
                         {

@@ -241,10 +241,10 @@ public class TabControlContent<TItem> : DependencyObject, IItemsControlContent, 
     private readonly Dictionary<ItemContainer<TItem>, IDataTemplateHost> AttachedHeaderTemplateHostTable = new();
 
     /// <summary>
-    /// True once every container has reported a header host. With zero items it is true at once,
-    /// since 0 == 0.
+    /// True once every container with a header template has reported a header host. With zero
+    /// items it is true at once, since 0 == 0.
     /// </summary>
-    private bool IsHeaderListLoaded => AttachedHeaderTemplateHostTable.Count == ItemContainerList.Count;
+    private bool IsHeaderListLoaded => AttachedHeaderTemplateHostTable.Count == ItemContainerList.FindAll(container => container.HasTemplate).Count;
 
     public bool HasContentTemplate => ParentTabControl.ContentTemplateKey.Length > 0;
 

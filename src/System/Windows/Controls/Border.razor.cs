@@ -17,7 +17,7 @@ using System.Windows.Media;
 namespace System.Windows.Controls
 {
     // Border
-    public class Border : FrameworkElement, ILayoutContainer
+    public class Border : FrameworkElement, ILayoutContainer, IFrameworkElementParent
     {
         private bool IsLoaded = false;
         public bool IsRendered = false;

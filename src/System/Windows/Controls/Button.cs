@@ -323,9 +323,8 @@ namespace System.Windows.Controls
         // native button.
         public async Task ForwardClick(MouseEventArgs args)
         {
-            // The id string is the same prefix AddInputFile uses. ForwardClickEvent receives the
-            // prefix and not the full unique id.
-            await ForwardClickEvent("custom-input-enabled");
+            // The input's id is the prefix AddInputFile uses, made unique by ButtonUniqueId.
+            await ForwardClickEvent(ButtonUniqueId("custom-input-enabled"));
         }
 
         // The WPF visual button triggers a command when clicked.

@@ -85,10 +85,10 @@ namespace System.Windows.Controls
         {
             if (!IsLoaded && IsRendered)
             {
-                // With content, rendering alone is not enough: the template host must have
-                // attached. Content shown as plain text has no template, so it never attaches, and
-                // loading then waits forever.
-                if (AttachedContentTemplateHost is not null || !HasContent)
+                // With templated content, rendering alone is not enough: the template host must
+                // have attached. Content shown as plain text has no template and is loaded once
+                // rendered.
+                if (AttachedContentTemplateHost is not null || !HasContent || !HasTemplate)
                 {
                     IsLoaded = true;
                     base.NotifyThisElementLoaded();

@@ -131,6 +131,8 @@ namespace System.Windows.Controls
             // Do nothing.
         }
 
+        private bool IsLoaded;
+
         protected override void NotifyThisElementLoaded()
         {
             IsRendered = true;
@@ -148,10 +150,12 @@ namespace System.Windows.Controls
             // Check if the list items are loaded.
             // Check if the list is rendered.
 
-            if (IsRendered)
+            if (!IsLoaded && IsRendered)
             {
                 if (IsContentLoaded || !IsVisible)
                 {
+                    // Set first, so the notice is raised once.
+                    IsLoaded = true;
                     base.NotifyThisElementLoaded();
                 }
             }

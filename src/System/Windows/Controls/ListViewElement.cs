@@ -124,6 +124,8 @@ namespace System.Windows.Controls
         /// Records rendering and defers the loaded notification until content has also loaded,
         /// unless the list is invisible.
         /// </summary>
+        private bool IsLoaded;
+
         protected override void NotifyThisElementLoaded()
         {
             IsRendered = true;
@@ -137,10 +139,12 @@ namespace System.Windows.Controls
         /// </summary>
         private void NotifyWhenLoaded()
         {
-            if (IsRendered)
+            if (!IsLoaded && IsRendered)
             {
                 if (IsContentLoaded || !IsVisible)
                 {
+                    // Set first, so the notice is raised once.
+                    IsLoaded = true;
                     base.NotifyThisElementLoaded();
                 }
             }
@@ -619,6 +623,9 @@ namespace System.Windows.Controls
                 __builder2.AddContent(7, "    ");
                 __builder2.OpenElement(8, "div");
                 __builder2.AddAttribute(9, "style", "pointer-events: visible; " + FrameworkStyle);
+                // tabindex 0 lets the div take focus, so that onfocus fires.
+                __builder2.AddAttribute(16, "tabindex", "0");
+                __builder2.AddAttribute(17, "onfocus", EventCallback.Factory.Create<FocusEventArgs>(this, OnGotFocus));
                 // Captures the rendered div so the base element can address it.
                 __builder2.AddElementReferenceCapture(10, (__value) => {
                     Self = __value;

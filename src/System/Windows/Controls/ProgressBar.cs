@@ -122,7 +122,7 @@ namespace System.Windows.Controls
             if (IsFirstInit)
             {
                 // Cast truncates toward zero: 1.239 becomes 123, and -0.015 becomes -1.
-                MinimumField = (int)(value * Scale);
+                MinimumField = (int)Math.Round(value * Scale, 9);
             }
         }
 
@@ -136,7 +136,7 @@ namespace System.Windows.Controls
             // themselves.
             set
             {
-                int newValue = (int)(value * Scale);
+                int newValue = (int)Math.Round(value * Scale, 9);
 
                 if (MinimumField != newValue)
                 {
@@ -180,7 +180,7 @@ namespace System.Windows.Controls
         /// </summary>
         public void WriteMinimum(double value)
         {
-            int tmp_MinimumField = (int)(value * Scale);
+            int tmp_MinimumField = (int)Math.Round(value * Scale, 9);
 
             if (MinimumField != tmp_MinimumField)
             {
@@ -198,7 +198,7 @@ namespace System.Windows.Controls
         {
             if (IsFirstInit)
             {
-                MaximumField = (int)(value * Scale);
+                MaximumField = (int)Math.Round(value * Scale, 9);
             }
         }
 
@@ -211,7 +211,7 @@ namespace System.Windows.Controls
             set
             {
                 // Same scaling as Minimum: Maximum 1.0 is stored as 100.
-                int newValue = (int)(value * Scale);
+                int newValue = (int)Math.Round(value * Scale, 9);
 
                 if (MaximumField != newValue)
                 {
@@ -247,7 +247,7 @@ namespace System.Windows.Controls
 
         public void WriteMaximum(double value)
         {
-            int tmp_MaximumField = (int)(value * Scale);
+            int tmp_MaximumField = (int)Math.Round(value * Scale, 9);
 
             if (MaximumField != tmp_MaximumField)
             {
@@ -265,7 +265,7 @@ namespace System.Windows.Controls
         {
             if (IsFirstInit)
             {
-                ValueField = (int)(value * Scale);
+                ValueField = (int)Math.Round(value * Scale, 9);
             }
         }
 
@@ -278,7 +278,7 @@ namespace System.Windows.Controls
             set
             {
                 // Same scaling; a Value of 0.755 is stored as 75 and reads back as 0.75.
-                int newValue = (int)(value * Scale);
+                int newValue = (int)Math.Round(value * Scale, 9);
 
                 if (ValueField != newValue)
                 {
@@ -314,7 +314,7 @@ namespace System.Windows.Controls
 
         public void WriteValue(double value)
         {
-            int tmp_ValueField = (int)(value * Scale);
+            int tmp_ValueField = (int)Math.Round(value * Scale, 9);
 
             if (ValueField != tmp_ValueField)
             {

@@ -12,7 +12,7 @@ namespace System.Windows.Controls
     /// </summary>
     public class ScrollViewer
         : FrameworkElement
-        , WpfLayout.Blazor.ILayoutContainer
+        , WpfLayout.Blazor.ILayoutContainer, IFrameworkElementParent
     {
         //-----
         // Markup

@@ -55,8 +55,9 @@ namespace System.Windows.Controls
         public const double Scale = 100.0;
 
         /// <summary>
-        /// Every stored field equals the double times Scale, cut toward zero: 1.234 is stored as
-        /// 123 and read back as 1.23; -0.019 becomes 0.
+        /// Every stored field equals the double times Scale, cut toward zero once floating-point
+        /// error is rounded away: 1.234 is stored as 123 and read back as 1.23, 2.3 as 230;
+        /// -0.019 becomes -1.
         /// </summary>
         private int MinimumField = 0;
         private int MaximumField = 0;
@@ -91,14 +92,14 @@ namespace System.Windows.Controls
         }
 
         // Minimum
-        private void InitMinimumField(double value) { if (IsFirstInit) { MinimumField = (int)(value * Scale); } } // !!! Binding
+        private void InitMinimumField(double value) { if (IsFirstInit) { MinimumField = (int)Math.Round(value * Scale, 9); } } // !!! Binding
         public double Minimum
         {
             get { return (MinimumField / Scale); }
             set
             {
                 // Differences below 0.01 truncate to the same int and so count as no change.
-                int newValue = (int)(value * Scale);
+                int newValue = (int)Math.Round(value * Scale, 9);
                 if (MinimumField != newValue)
                 {
                     MinimumField = newValue;
@@ -129,7 +130,7 @@ namespace System.Windows.Controls
         /// </summary>
         public void WriteMinimum(double value) // !!! Binding
         {
-            int newValue = (int)(value * Scale);
+            int newValue = (int)Math.Round(value * Scale, 9);
             if (MinimumField != newValue)
             {
                 MinimumField = newValue;
@@ -138,13 +139,13 @@ namespace System.Windows.Controls
         }
 
         // Maximum
-        private void InitMaximumField(double value) { if (IsFirstInit) { MaximumField = (int)(value * Scale); } } // !!! Binding
+        private void InitMaximumField(double value) { if (IsFirstInit) { MaximumField = (int)Math.Round(value * Scale, 9); } } // !!! Binding
         public double Maximum
         {
             get { return (MaximumField / Scale); }
             set
             {
-                int newValue = (int)(value * Scale);
+                int newValue = (int)Math.Round(value * Scale, 9);
                 if (MaximumField != newValue)
                 {
                     MaximumField = newValue;
@@ -167,7 +168,7 @@ namespace System.Windows.Controls
         public double ReadMaximum() { return (MaximumField / Scale); }
         public void WriteMaximum(double value) // !!! Binding
         {
-            int newValue = (int)(value * Scale);
+            int newValue = (int)Math.Round(value * Scale, 9);
             if (MaximumField != newValue)
             {
                 MaximumField = newValue;
@@ -176,13 +177,13 @@ namespace System.Windows.Controls
         }
 
         // Value
-        private void InitValueField(double value) { if (IsFirstInit) { ValueField = (int)(value * Scale); } } // !!! Binding
+        private void InitValueField(double value) { if (IsFirstInit) { ValueField = (int)Math.Round(value * Scale, 9); } } // !!! Binding
         public double Value
         {
             get { return (ValueField / Scale); }
             set
             {
-                int newValue = (int)(value * Scale);
+                int newValue = (int)Math.Round(value * Scale, 9);
                 if (ValueField != newValue)
                 {
                     ValueField = newValue;
@@ -209,7 +210,7 @@ namespace System.Windows.Controls
         public double ReadValue() { return (ValueField / Scale); }
         public void WriteValue(double value) // !!! Binding
         {
-            int newValue = (int)(value * Scale);
+            int newValue = (int)Math.Round(value * Scale, 9);
             if (ValueField != newValue)
             {
                 ValueField = newValue;

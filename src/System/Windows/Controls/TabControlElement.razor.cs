@@ -470,6 +470,9 @@ namespace System.Windows.Controls
                 {
                     content.OpenElement(4, "div");
                     content.AddAttribute(5, "style", "pointer-events: visible; display: grid; justify-items: stretch; align-items: stretch; " + FrameworkStyle);
+                    // tabindex 0 lets the div take focus, so that onfocus fires.
+                    content.AddAttribute(8, "tabindex", "0");
+                    content.AddAttribute(9, "onfocus", EventCallback.Factory.Create<FocusEventArgs>(this, OnGotFocus));
                     content.AddElementReferenceCapture(6, value => Self = value);
                     content.AddContent(7, ChildContent);
                     content.CloseElement();

@@ -22,11 +22,18 @@ namespace System.Windows.Controls
 
 		protected override async Task InitializeIsCheckedBinding()
 		{
-			// The state is set to indeterminate first, then overwritten by the source value if a
-			// binding exists.
-			await SetIndeterminate();
-
 			await InvokeAsync( () => BindingTree.UpdatePropertyFromSource( IsCheckedBindingResolved ) );
+		}
+
+		/// <summary>
+		/// A null state shows indeterminate, which only a script can set on the rendered box.
+		/// </summary>
+		protected override async Task OnAfterRenderAsync( bool firstRender )
+		{
+			await base.OnAfterRenderAsync( firstRender );
+
+			if( IsCheckedField is null )
+				await SetIndeterminate();
 		}
 
 		protected override void InitIsCheckedField( bool? value )
