@@ -19,12 +19,29 @@ namespace WpfLayout
             NotifyFileAdded(args.FullPath);
         }
 
+        static FileSystemWatcher Watcher;
+
+        /// <summary>
+        /// Watches the folder for new files that match the filter; a second install replaces the
+        /// first.
+        /// </summary>
         public static void Install(string folderPath, string filter)
         {
+            Uninstall();
+            Watcher = new FileSystemWatcher(folderPath, filter);
+            Watcher.Created += OnFileAdded;
+            Watcher.EnableRaisingEvents = true;
         }
 
         public static void Uninstall()
         {
+            if (Watcher != null)
+            {
+                Watcher.EnableRaisingEvents = false;
+                Watcher.Created -= OnFileAdded;
+                Watcher.Dispose();
+                Watcher = null;
+            }
         }
     }
 }

@@ -594,7 +594,10 @@ namespace System.Windows
         public IResource FindResource(string resourceName) => ResourceTree.FindResource(this, resourceName);
 
         public void Focus() {
-
+            if (Self.HasValue) {
+                ElementReference self = Self.Value;
+                InvokeAsync(() => { _ = self.FocusAsync(); });
+            }
         }
 
         /// <summary>
@@ -740,6 +743,16 @@ namespace System.Windows
             }
             await JSRuntime.InvokeAsync<object>("startCapture", Self, pointerId);
             return true;
+        }
+
+        /// <summary>
+        /// Scrolls the index-th element matching the selector inside this element into view.
+        /// </summary>
+        protected async Task ScrollIntoView(string selector, int index)
+        {
+            if (Self.HasValue) {
+                await JSRuntime.InvokeVoidAsync("scrollIntoView", Self, selector, index);
+            }
         }
 
         public async Task SetIndeterminate()

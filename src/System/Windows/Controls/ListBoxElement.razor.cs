@@ -500,8 +500,14 @@ namespace System.Windows.Controls
             }
         }
 
+        /// <summary>
+        /// Scrolls the item's rendered row, a child of the item panel, into view.
+        /// </summary>
         public override void ScrollIntoView(object item)
         {
+            int index = ItemContainerGenerator.ItemContainerList.FindIndex(container => Equals(container.Item, item));
+            if (index >= 0)
+                InvokeAsync(() => ScrollIntoView(":scope > div > div", index));
         }
 
         // FindName

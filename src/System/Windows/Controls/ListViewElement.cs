@@ -573,8 +573,14 @@ namespace System.Windows.Controls
             }
         }
 
+        /// <summary>
+        /// Scrolls the item's table row into view; the first row is the header.
+        /// </summary>
         public override void ScrollIntoView(object item)
         {
+            int index = ItemContainerGenerator.ItemContainerList.FindIndex(container => Equals(container.Item, item));
+            if (index >= 0)
+                InvokeAsync(() => ScrollIntoView(":scope > div > table > tr", index + 1));
         }
 
         ///////////////////////////////////////////////////////
