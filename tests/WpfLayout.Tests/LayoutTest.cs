@@ -1,5 +1,8 @@
 using Microsoft.AspNetCore.Components.WebAssembly.Services;
+using Bunit;
 using Microsoft.Extensions.DependencyInjection;
+using System.Windows;
+using WpfLayout.Blazor;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -7,13 +10,24 @@ namespace WpfLayout.Tests;
 
 /// <summary>
 /// A bUnit context with what the library injects: script calls answered loosely unless a test
-/// sets them up, and the lazy assembly loader.
+/// sets them up, the lazy assembly loader, and the app's assembly table.
 /// </summary>
 public abstract class LayoutTest : BunitContext
 {
+    static LayoutTest()
+    {
+        AssemblyManager.InitAssemblyTable(new() { typeof(LayoutTest).Assembly, typeof(FrameworkElement).Assembly });
+    }
+
     protected LayoutTest()
     {
         JSInterop.Mode = JSRuntimeMode.Loose;
-        Services.AddSingleton(new LazyAssemblyLoader(JSInterop.JSRuntime));
+        var loader = new LazyAssemblyLoader(JSInterop.JSRuntime);
+        Services.AddSingleton(loader);
+        AssemblyManager.Init(loader);
     }
+
+    /// <summary>Renders the content inside a test layout holding the view model.</summary>
+    protected IRenderedComponent<TestLayout> Host(object viewModel, Microsoft.AspNetCore.Components.RenderFragment content) =>
+        Render<TestLayout>(parameters => parameters.Add(layout => layout.ViewModel, viewModel).AddChildContent(content));
 }

@@ -43,4 +43,5 @@ public class ViewModel : Notifier
     public double Number { get => number; set => Set(ref number, value); }
     public object? Item { get => item; set => Set(ref item, value); }
     public List<string> Items { get => items; set => Set(ref items, value); }
+    public List<Person> People { get; } = new() { new() { Name = "Bob" }, new() { Name = "Ann" } };
 }

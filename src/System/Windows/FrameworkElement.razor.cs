@@ -365,8 +365,10 @@ namespace System.Windows
         private void OnContextMenuLostFocus() {
             ContextMenuFocus.LostFocus -= OnContextMenuLostFocus;
 
+            // The focus timer calls from its own thread, so the menu is cleared on the renderer's
+            // context.
             if (MenuPresenter != null) {
-                MenuPresenter.ClearCurrentMenu();
+                InvokeAsync(MenuPresenter.ClearCurrentMenu);
             }
         }
 

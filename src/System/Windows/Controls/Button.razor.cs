@@ -13,6 +13,11 @@ namespace System.Windows.Controls
         protected void OnGotFocus(FocusEventArgs args) { NotifyGotFocus(); }
         protected void NotifyGotFocus() { GotFocus?.Invoke(this, new RoutedEventArgs(this)); }
 
+        /// <summary>
+        /// A click opens the button's context menu, when it has one, and runs its command.
+        /// </summary>
+        private async Task OnButtonClick(MouseEventArgs args) { OnClick(args); await TriggerCommand(); }
+
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
             builder.OpenElement(0, "div");
@@ -52,7 +57,7 @@ namespace System.Windows.Controls
                 else
                 {
                     builder.OpenElement(17, "div");
-                    builder.AddAttribute(18, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, TriggerCommand));
+                    builder.AddAttribute(18, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, OnButtonClick));
                     AddTemplateHost(builder, 19);
                     builder.CloseElement();
                 }
@@ -77,7 +82,7 @@ namespace System.Windows.Controls
                 {
                     builder.OpenElement(22, "button");
                     builder.AddAttribute(23, "type", "button");
-                    builder.AddAttribute(24, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, TriggerCommand));
+                    builder.AddAttribute(24, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, OnButtonClick));
                     builder.AddAttribute(25, "onfocus", EventCallback.Factory.Create<FocusEventArgs>(this, OnGotFocus));
                     builder.AddAttribute(26, "style", "width: 100%; height: 100%; pointer-events: visible; " + FontString);
                     builder.AddAttribute(27, "disabled", IsDisabled);
@@ -180,7 +185,7 @@ namespace System.Windows.Controls
             builder.AddAttribute(7, "style", "padding: 4px 4px 4px 4px; " + ImageSize);
             builder.OpenElement(8, "button");
             builder.AddAttribute(9, "type", "button");
-            builder.AddAttribute(10, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, TriggerCommand));
+            builder.AddAttribute(10, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, OnButtonClick));
             builder.AddAttribute(11, "onfocus", EventCallback.Factory.Create<FocusEventArgs>(this, OnGotFocus));
             string opacityStyle = isFading ? "opacity: " + ForegroundOpacity + "; " : string.Empty;
             builder.AddAttribute(12, "style", "width: 100%; height: 100%; pointer-events: visible; border: none; background: none; background-image: url('" + imageUrl + "'); background-size: 100% 100%; " + opacityStyle);
