@@ -22,6 +22,7 @@ public abstract class LayoutTest : BunitContext
     protected LayoutTest()
     {
         JSInterop.Mode = JSRuntimeMode.Loose;
+        JSInterop.Setup<string>("getUserAgent").SetResult("TestAgent");
         var loader = new LazyAssemblyLoader(JSInterop.JSRuntime);
         Services.AddSingleton(loader);
         AssemblyManager.Init(loader);
