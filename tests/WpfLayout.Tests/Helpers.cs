@@ -55,3 +55,33 @@ public class NamedHost : ItemHost
 {
     protected override string Prefix => "named:";
 }
+
+/// <summary>
+/// A control template host, as an app writes one: shows the templated control's content through a
+/// ContentPresenter and reports itself loaded once the presenter has.
+/// </summary>
+public class ControlHost : ComponentBase, IControlTemplateHost, IFrameworkElementParent
+{
+    [Parameter] public IControlTemplateParent Parent { get; set; } = null!;
+    [Parameter] public object DataContext { get; set; } = null!;
+    [Parameter] public object Content { get; set; } = null!;
+    public bool IsEnabled { get; private set; }
+    public FrameworkElement Root { get; private set; } = null!;
+
+    public void SetIsEnabled(bool value) => IsEnabled = value;
+    public void AddChild(FrameworkElement child) => Root = child;
+    public void NotifyChildVisibilityChanged(FrameworkElement child, bool force) { }
+    public void NotifyChildLoaded(FrameworkElement child) => Parent.NotifyTemplateLoaded(this);
+
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
+    {
+        builder.OpenComponent<CascadingValue<ControlHost>>(0);
+        builder.AddAttribute(1, "Value", this);
+        builder.AddAttribute(2, "ChildContent", (RenderFragment)(content =>
+        {
+            content.OpenComponent<ContentPresenter>(3);
+            content.CloseComponent();
+        }));
+        builder.CloseComponent();
+    }
+}

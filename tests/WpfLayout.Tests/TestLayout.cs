@@ -52,6 +52,15 @@ public class TestLayout : ComponentBase, ILayout, IFrameworkElementParent, IReso
     public void Record(object sender, RoutedEventArgs args) => Calls.Add((nameof(Record), sender, args));
     public void Other(object sender, RoutedEventArgs args) => Calls.Add((nameof(Other), sender, args));
 
+    /// <summary>A save command handler: names the file and gives its bytes.</summary>
+    public void Fill(object sender, RoutedEventArgs args)
+    {
+        var result = (FileDialogResult)((System.Windows.Input.ExecutedRoutedEventArgs)args).Parameter;
+        result.FilePath = "out.txt";
+        result.ContentBytes = new byte[] { 1, 2 };
+        Calls.Add((nameof(Fill), sender, args));
+    }
+
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         builder.OpenComponent<CascadingValue<TestLayout>>(0);

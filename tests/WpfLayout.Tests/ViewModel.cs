@@ -43,5 +43,9 @@ public class ViewModel : Notifier
     public double Number { get => number; set => Set(ref number, value); }
     public object? Item { get => item; set => Set(ref item, value); }
     public List<string> Items { get => items; set => Set(ref items, value); }
+    public CustomControls.BidimensionalArray<CustomControls.EyeCircleType> Types { get; set; } = null!;
+    public CustomControls.BidimensionalArray<System.Windows.Media.Brush> Colors { get; set; } = null!;
+    public CustomControls.BidimensionalArray<string> Tips { get; set; } = null!;
+    public CustomControls.BidimensionalArray<bool> Mask { get; set; } = null!;
     public List<Person> People { get; } = new() { new() { Name = "Bob" }, new() { Name = "Ann" } };
 }
