@@ -350,8 +350,8 @@ namespace System.Windows.Controls
 		{ return SelectedIndexField; }
 
 		/// <summary>
-		/// Source writes raise SelectionChanged even when the index is unchanged, but do not write
-		/// back to the source.
+		/// Source writes raise SelectionChanged only for a new index, so the echo of a user's change
+		/// raises nothing more, and do not write back to the source.
 		/// </summary>
 		public void WriteSelectedIndex( int value )
 		{
@@ -360,9 +360,9 @@ namespace System.Windows.Controls
 				SelectedIndexField = value;
 
 				TaskDispatcher.StateHasChangedAsync( this );
-			}
 
-			NotifySelectionChanged();
+				NotifySelectionChanged();
+			}
 		}
 
 		public void UpdateSelectedIndexBindingAndEvents()

@@ -334,8 +334,9 @@ namespace System.Windows.Controls
         }
 
         /// <summary>
-        /// The write from the source sets the field without writing back, which avoids a loop, but
-        /// it always raises SelectionChanged, even when the value is the same.
+        /// The write from the source sets the field without writing back, which avoids a loop, and
+        /// raises SelectionChanged only for a new value, so the echo of a user's change raises
+        /// nothing more.
         /// </summary>
         public void WriteSelectedIndex(int value)
         {
@@ -343,8 +344,8 @@ namespace System.Windows.Controls
             {
                 SelectedIndexField = value;
                 TaskDispatcher.StateHasChangedAsync(this);
+                NotifySelectionChanged();
             }
-            NotifySelectionChanged();
         }
 
         public void UpdateSelectedIndexBindingAndEvents()

@@ -378,9 +378,10 @@ namespace System.Windows.Controls
                 // Visual Tree
                 // Method 2: Async
                 TaskDispatcher.StateHasChangedAsync(this);
-            }
 
-            NotifySelectionChanged();
+                // Only a new value raises it, so the echo of a user's change raises nothing more.
+                NotifySelectionChanged();
+            }
         }
 
         public void UpdateSelectedIndexBindingAndEvents()

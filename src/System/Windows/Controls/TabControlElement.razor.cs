@@ -321,11 +321,10 @@ namespace System.Windows.Controls
                 this.SelectedIndexField = value;
                 SelectedContentIndex = SelectedIndex;
                 TaskDispatcher.StateHasChangedAsync(this);
-            }
 
-            // Raised even when the value is unchanged, so every write from the source raises
-            // SelectionChanged.
-            NotifySelectionChanged();
+                // Only a new value raises it, so the echo of a user's change raises nothing more.
+                NotifySelectionChanged();
+            }
         }
 
         private void SelectedIndexChangedTimerCallback(object? parameter)
