@@ -36,6 +36,15 @@ namespace WpfLayout.Blazor
         Justify
     }
 
+    /// <summary>
+    /// Alignment of a panel wrapper's content.
+    /// </summary>
+    public enum CssAlignment
+    {
+        Stretch,
+        Center
+    }
+
     public enum VerticalAlignment
     {
         Default,

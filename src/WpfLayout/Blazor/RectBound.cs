@@ -24,24 +24,4 @@ namespace WpfLayout.Blazor
 
         public static readonly ScreenSize Invalid = new() { width = double.NaN, height = double.NaN };
     }
-
-    /// <summary>
-    /// Alignment of a panel wrapper's content.
-    /// </summary>
-    public enum CssAlignment
-    {
-        Stretch,
-        Center
-    }
-
-    /// <summary>
-    /// Marks the class whose public methods handle events named in markup (*Event="Method").
-    /// </summary>
-    public interface IEventContainer
-    {
-    }
-
-    public interface IItemContainerCollection : IList<IItemContainer>
-    {
-    }
 }

@@ -164,6 +164,21 @@ namespace WpfLayout.Blazor
 }
 namespace WpfLayout.Blazor
 {
+    /// <summary>
+    /// Marks the class whose public methods handle events named in markup (*Event="Method").
+    /// </summary>
+    public interface IEventContainer
+    {
+    }
+}
+namespace WpfLayout.Blazor
+{
+    public interface IItemContainerCollection : IList<IItemContainer>
+    {
+    }
+}
+namespace WpfLayout.Blazor
+{
     public interface IItemContainer
     {
         /// <summary>
