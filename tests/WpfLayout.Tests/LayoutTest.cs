@@ -16,6 +16,8 @@ public abstract class LayoutTest : BunitContext
 {
     static LayoutTest()
     {
+        // Generous, so a loaded machine does not fail a test that only waits longer.
+        DefaultWaitTimeout = TimeSpan.FromSeconds(10);
         AssemblyManager.InitAssemblyTable(new() { typeof(LayoutTest).Assembly, typeof(FrameworkElement).Assembly });
     }
 
@@ -28,7 +30,21 @@ public abstract class LayoutTest : BunitContext
         AssemblyManager.Init(loader);
     }
 
-    /// <summary>Renders the content inside a test layout holding the view model.</summary>
-    protected IRenderedComponent<TestLayout> Host(object viewModel, Microsoft.AspNetCore.Components.RenderFragment content) =>
-        Render<TestLayout>(parameters => parameters.Add(layout => layout.ViewModel, viewModel).AddChildContent(content));
+    /// <summary>
+    /// Renders the content inside a test layout holding the view model, and waits until it has
+    /// loaded, so its bindings and handlers are in place.
+    /// </summary>
+    protected IRenderedComponent<TestLayout> Host(object viewModel, Microsoft.AspNetCore.Components.RenderFragment content)
+    {
+        var cut = Render<TestLayout>(parameters => parameters.Add(layout => layout.ViewModel, viewModel).AddChildContent(content));
+        cut.WaitForState(() => cut.Instance.LoadedCount > 0);
+        Settle();
+        return cut;
+    }
+
+    /// <summary>
+    /// Renders at once what the dispatcher holds back for 50 ms, so the markup a test acts on
+    /// stays current.
+    /// </summary>
+    protected static void Settle() => TaskDispatcher.Refresh().GetAwaiter().GetResult();
 }
