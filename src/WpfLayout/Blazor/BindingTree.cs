@@ -99,7 +99,8 @@ namespace WpfLayout.Blazor
             };
 
             // The reader reads the source value along the path (the data context itself for an
-            // empty path), converts it and pushes it to the target.
+            // empty path), passes it through the converter and pushes it to the target, changing
+            // a value of another type, such as a number shown as text, to the target's type.
             Action reader = () =>
             {
                 object? value = Source.Count > 0 ? GetValueFromPropertyPath(Source, dataContext) : dataContext;
