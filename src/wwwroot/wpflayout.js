@@ -19,10 +19,10 @@
         element.setPointerCapture(pointerId);
     };
 
-    // Given a checkbox's wrapper, marks the checkbox inside it as indeterminate.
-    window.setIndeterminate = function (element) {
+    // Given a checkbox's wrapper, sets or clears the indeterminate mark of the checkbox inside it.
+    window.setIndeterminate = function (element, value) {
         const box = element.matches('input[type=checkbox]') ? element : element.querySelector('input[type=checkbox]');
-        if (box) box.indeterminate = true;
+        if (box) box.indeterminate = value;
     };
 
     window.getUserAgent = function () {

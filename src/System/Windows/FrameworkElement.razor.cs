@@ -757,12 +757,12 @@ namespace System.Windows
             }
         }
 
-        public async Task SetIndeterminate()
+        public async Task SetIndeterminate(bool value)
         {
             if (!Self.HasValue) {
                 return;
             }
-            await JSRuntime.InvokeAsync<object>("setIndeterminate", Self);
+            await JSRuntime.InvokeAsync<object>("setIndeterminate", Self, value);
         }
 
         public async Task<string> GetUserAgent() {

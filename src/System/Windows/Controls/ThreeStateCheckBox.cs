@@ -26,14 +26,14 @@ namespace System.Windows.Controls
 		}
 
 		/// <summary>
-		/// A null state shows indeterminate, which only a script can set on the rendered box.
+		/// A null state shows indeterminate, which only a script can set on the rendered box; any
+		/// other state clears it.
 		/// </summary>
 		protected override async Task OnAfterRenderAsync( bool firstRender )
 		{
 			await base.OnAfterRenderAsync( firstRender );
 
-			if( IsCheckedField is null )
-				await SetIndeterminate();
+			await SetIndeterminate( IsCheckedField is null );
 		}
 
 		protected override void InitIsCheckedField( bool? value )
@@ -61,8 +61,7 @@ namespace System.Windows.Controls
 		{ return IsCheckedField; }
 
 		/// <summary>
-		/// Events fire even when the value is unchanged, so every source push raises Checked,
-		/// Unchecked or Indeterminate.
+		/// Events fire only for a new value, so the echo of a user's click raises nothing more.
 		/// </summary>
 		public void WriteIsChecked( bool? value )
 		{
@@ -71,9 +70,9 @@ namespace System.Windows.Controls
 				IsCheckedField = value;
 
 				TaskDispatcher.StateHasChangedAsync( this );
-			}
 
-			NotifyChange();
+				NotifyChange();
+			}
 		}
 
 		void NotifyChange()

@@ -50,7 +50,7 @@ namespace System.Windows.Controls
 		{ return IsCheckedField; }
 
 		/// <summary>
-		/// Events fire even without a change, matching the three-state variant.
+		/// Events fire only for a new value, matching the three-state variant.
 		/// </summary>
 		public void WriteIsChecked( bool value )
 		{
@@ -59,9 +59,9 @@ namespace System.Windows.Controls
 				IsCheckedField = value;
 
 				TaskDispatcher.StateHasChangedAsync( this );
-			}
 
-			NotifyChange();
+				NotifyChange();
+			}
 		}
 
 		void NotifyChange()
