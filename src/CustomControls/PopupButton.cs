@@ -200,8 +200,12 @@ namespace CustomControls
                 content.OpenComponent<ButtonPart>(8);
                 content.CloseComponent();
                 content.CloseElement();
-                content.OpenComponent<PopupPart>(9);
+                // A block below the header: the popup's absolute box starts where this block does.
+                content.OpenElement(9, "div");
+                content.AddAttribute(10, "class", "popupbutton-popup");
+                content.OpenComponent<PopupPart>(11);
                 content.CloseComponent();
+                content.CloseElement();
                 content.CloseElement();
             }));
             builder.CloseComponent();

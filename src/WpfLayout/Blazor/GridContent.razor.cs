@@ -112,8 +112,9 @@ namespace WpfLayout.Blazor
             builder.AddAttribute(2, "ChildContent", (RenderFragment)(childBuilder =>
             {
                 childBuilder.OpenElement(3, "div");
-                childBuilder.AddAttribute(4, "style", InnerStyle);
-                childBuilder.AddContent(5, ChildContent);
+                childBuilder.AddAttribute(4, "class", "grid-content");
+                childBuilder.AddAttribute(5, "style", InnerStyle);
+                childBuilder.AddContent(6, ChildContent);
                 childBuilder.CloseElement();
             }));
             builder.CloseComponent();

@@ -26,9 +26,8 @@ namespace System.Windows.Controls
 					content.AddContent( 5, "    " );
 					content.OpenElement( 6, "div" );
 					content.AddAttribute( 7, "style", "pointer-events: visible; position: relative; display: grid; justify-items: stretch; align-items: stretch; " + FrameworkStyle );
-					// tabindex 0 lets the div take focus, so that onfocus fires.
-					content.AddAttribute( 13, "tabindex", "0" );
-					content.AddAttribute( 14, "onfocus", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.FocusEventArgs>( this, OnGotFocus ) );
+					// The select inside takes the focus; focusin bubbles up to here, focus does not.
+					content.AddAttribute( 14, "onfocusin", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.FocusEventArgs>( this, OnGotFocus ) );
 					content.AddElementReferenceCapture( 8, element => Self = element );
 					content.AddMarkupContent( 9, "\r\n        " );
 					content.AddContent( 10, ChildContent );
