@@ -151,7 +151,9 @@ namespace WpfLayout.Blazor
                     notifySource.PropertyChanged += OnPropertyChanged;
                 }
 
-                BindingTable[source].Add(binding);
+                // A binding is listed once per source, however often its path is walked again.
+                if (!BindingTable[source].Exists(known => known.Reader == binding.Reader && known.PropertyPath.Equals(binding.PropertyPath)))
+                    BindingTable[source].Add(binding);
             }
 
             // Recursion continues while GetNext reports another segment and source.
@@ -557,8 +559,8 @@ namespace WpfLayout.Blazor
         }
 
         /// <summary>
-        /// Bindings are collected first and read afterward so a Reader that changes the table does
-        /// not disturb the enumeration.
+        /// Bindings are collected first and then followed and read, so walking a path again, which
+        /// changes the table, does not disturb the enumeration.
         /// </summary>
         private static void OnPropertyChanged(object? sender, PropertyChangedEventArgs e)
         {
@@ -579,6 +581,11 @@ namespace WpfLayout.Blazor
             }
             foreach (var binding in bindings)
             {
+                // The object that now stands further along the path is watched as well, so a
+                // replaced intermediate object keeps the binding current.
+                if (binding.GetNext(sender, out var nextBinding, out var nextSource))
+                    InstallPropertyChangedHandler(nextBinding, nextSource);
+
                 binding.Reader();
             }
         }

@@ -116,8 +116,8 @@ namespace WpfLayout.Blazor
 
         private void NotifyWhenLoaded()
         {
-            // Loaded only once every item container has reported its template and the first render
-            // has happened; the parent is notified once.
+            // Loaded only once every item container that has a template has reported it and the
+            // first render has happened; the parent is notified once.
             if (!IsLoaded && IsRendered && (AttachedTemplateTable.Count == ItemContainerList.FindAll(container => container.HasTemplate).Count))
             {
                 IsLoaded = true;

@@ -122,9 +122,10 @@ namespace WpfLayout.Blazor
         /// </summary>
         private void NotifyWhenLoaded()
         {
-            // Loading completes only when the first render is done and every container has
-            // reported a template, for example 3 attached out of 3 containers. NotifyContentLoaded
-            // is raised at most once for the lifetime of this component.
+            // Loading completes only when the first render is done and every container that has a
+            // template has reported it, for example 3 attached out of 3 such containers; containers
+            // without a template are not counted. NotifyContentLoaded is raised at most once for
+            // the lifetime of this component.
             if (!IsLoaded && IsRendered && AttachedTemplateTable.Count == ItemContainerList.FindAll(container => container.HasTemplate).Count)
             {
                 IsLoaded = true;

@@ -118,6 +118,7 @@ namespace System.Windows.Controls
         {
         }
 
+        private bool IsLoaded = false;
         public bool IsRendered = false;
         public bool IsChildLoaded = false;
 
@@ -132,11 +133,13 @@ namespace System.Windows.Controls
 
         private void NotifyWhenLoaded()
         {
-            if (IsRendered)
+            if (!IsLoaded && IsRendered)
             {
                 // A hidden box renders no child, so it must not wait for a child that never loads.
+                // Loaded is reported once.
                 if (IsChildLoaded || !IsVisible)
                 {
+                    IsLoaded = true;
                     base.NotifyThisElementLoaded();
                 }
             }

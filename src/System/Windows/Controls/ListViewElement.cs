@@ -120,12 +120,12 @@ namespace System.Windows.Controls
         {
         }
 
+        private bool IsLoaded;
+
         /// <summary>
         /// Records rendering and defers the loaded notification until content has also loaded,
         /// unless the list is invisible.
         /// </summary>
-        private bool IsLoaded;
-
         protected override void NotifyThisElementLoaded()
         {
             IsRendered = true;
@@ -366,8 +366,8 @@ namespace System.Windows.Controls
         }
 
         /// <summary>
-        /// Write from the binding source: re-renders only on change but raises SelectionChanged
-        /// even when the index is unchanged.
+        /// Write from the binding source: re-renders and raises SelectionChanged only when the
+        /// index changes.
         /// </summary>
         public void WriteSelectedIndex(int value)
         {

@@ -337,12 +337,11 @@ namespace System.Windows.Controls
             }
             );
             __builder.AddMarkupContent(3, "\r\n    ");
-            // The progress element receives the scaled integers, so min, max and value stay
-            // proportional to the unscaled doubles.
+            // The progress element receives the scaled integers. It has no minimum and fills
+            // value / max, so both are given from Minimum on.
             __builder.OpenElement(4, "progress");
-            __builder.AddAttribute(5, "min", IntMinimum);
-            __builder.AddAttribute(6, "max", IntMaximum);
-            __builder.AddAttribute(7, "value", IntValue);
+            __builder.AddAttribute(6, "max", IntMaximum - IntMinimum);
+            __builder.AddAttribute(7, "value", IntValue - IntMinimum);
             __builder.CloseElement();
             __builder.AddMarkupContent(8, "\r\n");
             __builder.CloseElement();
