@@ -271,7 +271,7 @@ public class TabControlContent<TItem> : DependencyObject, IItemsControlContent, 
     /// <summary>
     /// False when there are no items or SelectedContentIndex is negative or past the last item.
     /// </summary>
-    public bool HasContent => Items is not null && Items.Count > 0 && SelectedContentIndex >= 0 && SelectedContentIndex < Items.Count;
+    public bool HasContent => Items is not null && SelectedContentIndex >= 0 && SelectedContentIndex < Items.Count;
 
     /// <summary>
     /// ICollection has no indexer, so items are enumerated up to the index. For example, index 2
