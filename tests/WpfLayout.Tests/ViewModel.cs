@@ -49,3 +49,15 @@ public class ViewModel : Notifier
     public CustomControls.BidimensionalArray<bool> Mask { get; set; } = null!;
     public List<Person> People { get; } = new() { new() { Name = "Bob" }, new() { Name = "Ann" } };
 }
+
+/// <summary>A list changed without notice and then announced as a reset, as a sorted view is.</summary>
+public class ResetCollection : System.Collections.ObjectModel.ObservableCollection<string>
+{
+    public void ResetTo(params string[] words)
+    {
+        Items.Clear();
+        foreach (var word in words)
+            Items.Add(word);
+        OnCollectionChanged(new System.Collections.Specialized.NotifyCollectionChangedEventArgs(System.Collections.Specialized.NotifyCollectionChangedAction.Reset));
+    }
+}

@@ -245,7 +245,7 @@ namespace System.Windows.Controls
 				// Containers are rebuilt from scratch; selection index is left untouched.
 				ItemContainerGenerator.Clear();
 
-				if( ItemsSourceField != null )
+				if( ItemsSourceField?.Count > 0 )
 					OnCollectionAdd( 0, ItemsSourceField );
 				else
 					TaskDispatcher.StateHasChangedAsync( this );
@@ -318,9 +318,20 @@ namespace System.Windows.Controls
 			if( !ItemContainerGenerator.IsEmpty )
 			{
 				ItemContainerGenerator.Clear();
+				// A reset source may still hold items, e.g. after a sort, so they are read again.
+				ItemContainerGenerator.InsertRange( 0, ItemsSourceField! );
 
 				TaskDispatcher.StateHasChangedAsync( this );
 			}
+		}
+
+		/// <summary>
+		/// A source that outlives this control must not keep it alive or keep calling it.
+		/// </summary>
+		public override void Dispose()
+		{
+			if( ItemsSourceField is Collections.Specialized.INotifyCollectionChanged collection )
+				collection.CollectionChanged -= OnCollectionChanged;
 		}
 
 		void InitSelectedIndexField( int value )

@@ -206,14 +206,14 @@ namespace System.Windows.Controls
                 // The generator is cleared and then refilled from index 0, so a new source is
                 // never merged with the old items.
                 ItemContainerGenerator.Clear();
-                if (ItemsSourceField != null)
+                if (ItemsSourceField?.Count > 0)
                 {
                     OnCollectionAdd(0, ItemsSourceField);
                 }
                 else
                 {
-                    // An empty non-null source adds nothing and so triggers no render; this render
-                    // runs only when the source is null.
+                    // A null or empty source adds nothing, so the cleared items are re-rendered
+                    // here.
                     TaskDispatcher.StateHasChangedAsync(this);
                 }
             }
@@ -299,7 +299,20 @@ namespace System.Windows.Controls
             if (!ItemContainerGenerator.IsEmpty)
             {
                 ItemContainerGenerator.Clear();
+                // A reset source may still hold items, e.g. after a sort, so they are read again.
+                ItemContainerGenerator.InsertRange(0, ItemsSourceField!);
                 TaskDispatcher.StateHasChangedAsync(this);
+            }
+        }
+
+        /// <summary>
+        /// A source that outlives this control must not keep it alive or keep calling it.
+        /// </summary>
+        public override void Dispose()
+        {
+            if (ItemsSourceField is INotifyCollectionChanged collection)
+            {
+                collection.CollectionChanged -= OnCollectionChanged;
             }
         }
 

@@ -214,7 +214,7 @@ namespace System.Windows.Controls
                     newCollection.CollectionChanged += OnCollectionChanged;
                 }
                 ItemContainerGenerator.Clear();
-                if (ItemsSourceField != null)
+                if (ItemsSourceField?.Count > 0)
                 {
                     OnCollectionAdd(0, ItemsSourceField);
                 }
@@ -296,7 +296,20 @@ namespace System.Windows.Controls
             if (!ItemContainerGenerator.IsEmpty)
             {
                 ItemContainerGenerator.Clear();
+                // A reset source may still hold items, e.g. after a sort, so they are read again.
+                ItemContainerGenerator.InsertRange(0, ItemsSourceField!);
                 TaskDispatcher.StateHasChangedAsync(this);
+            }
+        }
+
+        /// <summary>
+        /// A source that outlives this control must not keep it alive or keep calling it.
+        /// </summary>
+        public override void Dispose()
+        {
+            if (ItemsSourceField is INotifyCollectionChanged collection)
+            {
+                collection.CollectionChanged -= OnCollectionChanged;
             }
         }
 

@@ -198,10 +198,10 @@ namespace System.Windows.Controls
                 }
 
                 // Containers are rebuilt from scratch, so the whole new collection is inserted at
-                // index 0; a null source only needs a re-render.
+                // index 0; a null or empty source only needs a re-render.
                 ItemContainerGenerator.Clear();
 
-                if (ItemsSourceField != null)
+                if (ItemsSourceField?.Count > 0)
                 {
                     OnCollectionAdd(0, ItemsSourceField);
                 }
@@ -306,9 +306,22 @@ namespace System.Windows.Controls
             if (!ItemContainerGenerator.IsEmpty)
             {
                 ItemContainerGenerator.Clear();
+                // A reset source may still hold items, e.g. after a sort, so they are read again.
+                ItemContainerGenerator.InsertRange(0, ItemsSourceField!);
 
                 // Update UI
                 TaskDispatcher.StateHasChangedAsync(this);
+            }
+        }
+
+        /// <summary>
+        /// A source that outlives this control must not keep it alive or keep calling it.
+        /// </summary>
+        public override void Dispose()
+        {
+            if (ItemsSourceField is System.Collections.Specialized.INotifyCollectionChanged collection)
+            {
+                collection.CollectionChanged -= OnCollectionChanged;
             }
         }
 

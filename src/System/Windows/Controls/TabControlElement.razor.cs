@@ -200,14 +200,14 @@ namespace System.Windows.Controls
                 // index 0.
                 ItemContainerGenerator.Clear();
 
-                if (ItemsSourceField is not null)
+                if (ItemsSourceField?.Count > 0)
                 {
                     OnCollectionAdd(0, ItemsSourceField);
                 }
                 else
                 {
-                    // A null source leaves no tabs to insert, so the re-render has to be requested
-                    // here instead.
+                    // A null or empty source leaves no tabs to insert, so the re-render has to be
+                    // requested here instead.
                     TaskDispatcher.StateHasChangedAsync(this);
                 }
             }
@@ -275,6 +275,8 @@ namespace System.Windows.Controls
             if (!ItemContainerGenerator.IsEmpty)
             {
                 ItemContainerGenerator.Clear();
+                // A reset source may still hold items, e.g. after a sort, so they are read again.
+                ItemContainerGenerator.InsertRange(0, ItemsSourceField!);
                 TaskDispatcher.StateHasChangedAsync(this);
             }
         }
@@ -451,6 +453,11 @@ namespace System.Windows.Controls
         public override void Dispose()
         {
             SelectedIndexChangedTimer.Dispose();
+            // A source that outlives this control must not keep it alive or keep calling it.
+            if (ItemsSourceField is INotifyCollectionChanged observable)
+            {
+                observable.CollectionChanged -= OnCollectionChanged;
+            }
         }
 
         //+ Rendering
