@@ -623,7 +623,7 @@ namespace System.Windows
                 default:
                     // Stretch only applies when the child has no width, min or max; any width
                     // constraint makes the child centered instead.
-                    singleGridDisplayAlignmentHorizontal = (double.IsNaN(child.Width) && double.IsNaN(child.MinWidth) && double.IsNaN(child.MaxWidth)) ? "strech" : "center";
+                    singleGridDisplayAlignmentHorizontal = (double.IsNaN(child.Width) && double.IsNaN(child.MinWidth) && double.IsNaN(child.MaxWidth)) ? "stretch" : "center";
                     break;
             }
 
@@ -640,7 +640,7 @@ namespace System.Windows
                 case VerticalAlignment.Stretch:
                 default:
                     // The same rule applies vertically, using height, min and max.
-                    singleGridDisplayAlignmentVertical = (double.IsNaN(child.Height) && double.IsNaN(child.MinHeight) && double.IsNaN(child.MaxHeight)) ? "strech" : "center";
+                    singleGridDisplayAlignmentVertical = (double.IsNaN(child.Height) && double.IsNaN(child.MinHeight) && double.IsNaN(child.MaxHeight)) ? "stretch" : "center";
                     break;
             }
 

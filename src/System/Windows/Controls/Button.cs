@@ -244,7 +244,7 @@ namespace System.Windows.Controls
         /// </summary>
         public string ImageSize => $"width: {ControlTools.DoubleString(Width - 8)}px; height: {ControlTools.DoubleString(Height - 8)}px; ";
 
-        public string FontString => ControlTools.FontSizeString(0);
+        public string FontString => ControlTools.FontSizeString(FontSize);
 
         /// <summary>
         /// Combines the prefix with the element Id so that a label's "for" targets only this

@@ -58,14 +58,13 @@ namespace System.Windows.Controls
         {
             get
             {
-                // Walks up the parent chain. On reaching a ContentControl it continues from that
-                // control's Content, not from its parent. It stops with null at anything it does
-                // not know.
+                // Walks up the parent chain to the nearest ContentControl or control template host
+                // and returns its content. It stops with null at anything it does not know.
                 object? obj = Parent;
                 while (obj is not null)
                 {
                     if (obj is ContentControl cc)
-                        obj = cc.Content;
+                        return cc.Content;
                     else if (obj is FrameworkElement fe)
                         obj = fe.Parent;
                     else if (obj is IItemsControlContent ic)

@@ -141,7 +141,7 @@ public class DockPanel : Panel
 				__builder2.AddContent(4, "    ");
 				__builder2.OpenElement(5, "div");
 				// Laid out as a CSS grid.
-				__builder2.AddAttribute(6, "style", "display: grid; justify-items: stretch; align-items: strech; " + FrameworkStyle);
+				__builder2.AddAttribute(6, "style", "display: grid; justify-items: stretch; align-items: stretch; " + FrameworkStyle);
 				__builder2.AddElementReferenceCapture(7, __value => {Self = __value;});
 				__builder2.AddMarkupContent(8, "\r\n        ");
 				__builder2.AddContent(9, ChildContent);

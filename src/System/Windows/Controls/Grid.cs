@@ -202,7 +202,7 @@ namespace System.Windows.Controls
             {
                 int column = gridContent.Column;
 
-                if (column > 0)
+                if (column > 0 && column <= ColumnDefinitionList.Count)
                     minLengthBefore = ColumnDefinitionList[column - 1].MinWidth;
 
                 if (column + 1 < ColumnDefinitionList.Count)
@@ -236,7 +236,7 @@ namespace System.Windows.Controls
             {
                 int row = gridContent.Row;
 
-                if (row > 0)
+                if (row > 0 && row <= RowDefinitionList.Count)
                     minLengthBefore = RowDefinitionList[row - 1].MinHeight;
 
                 if (row + 1 < RowDefinitionList.Count)

@@ -49,7 +49,7 @@ namespace System.Windows.Controls
         {
             get
             {
-                return "display: flex; " +  OrientationString + "justify-items: stretch; align-items: strech;" + base.RawStyle;
+                return "display: flex; " +  OrientationString + "justify-items: stretch; align-items: stretch;" + base.RawStyle;
             }
         }
 

@@ -157,7 +157,7 @@ namespace System.Windows.Controls
         /// </summary>
         public string TextBlockStyle => RawTextBlockStyle.TrimEnd();
 
-        protected virtual string RawTextBlockStyle => $"{FontFamilyString}{FontStyleString}{FontWeightString}{FontSizeString}{TextDecorationsString}{ForegroundString}{WidthString}{HeightString}{OpacityString}";
+        protected virtual string RawTextBlockStyle => $"{FontFamilyString}{FontStyleString}{FontWeightString}{FontSizeString}{TextDecorationsString}{ForegroundString}{WidthString}{HeightString}";
 
         protected virtual string FontFamilyString => ControlTools.FontFamilyString(FontFamily);
         protected virtual string FontStyleString => ControlTools.FontStyleString(FontStyle);
@@ -172,7 +172,7 @@ namespace System.Windows.Controls
 
         public string TextBlockDivStyle => RawTextBlockDivStyle.TrimEnd();
 
-        protected virtual string RawTextBlockDivStyle => $"{BackgroundString}{TextAlignmentString}{WrapString}{WidthString}{HeightString}{OpacityString}";
+        protected virtual string RawTextBlockDivStyle => $"{BackgroundString}{TextAlignmentString}{WrapString}{WidthString}{HeightString}{OpacityStringWithoutBackground}";
 
         protected virtual string BackgroundString => Background != Brushes.Transparent ? $"background-color: {Background}; " : string.Empty;
         protected virtual string TextAlignmentString

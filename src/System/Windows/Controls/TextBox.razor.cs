@@ -76,13 +76,14 @@ public class TextBox : ControlElement
 
 		set
 		{
-			// Setter is the user-edit path: it writes back to the binding source but raises no
-			// TextChanged and requests no render, since the input already shows the value.
+			// Setter is the user-edit path: it writes back to the binding source and raises
+			// TextChanged but requests no render, since the input already shows the value.
 			if (TextField != value)
 			{
 				TextField = value!;
 
 				BindingTree.UpdateSourceFromProperty(TextBindingResolved);
+				NotifyTextChanged();
 			}
 		}
 	}
@@ -93,7 +94,8 @@ public class TextBox : ControlElement
 	}
 
 	/// <summary>
-	/// Source-to-control path; requests a render only on a real change.
+	/// Source-to-control path; renders and raises TextChanged only on a real change, so the
+	/// source echoing a typed value raises nothing more.
 	/// </summary>
 	public void WriteText(string value)
 	{
@@ -102,10 +104,8 @@ public class TextBox : ControlElement
 			TextField = value!;
 
 			TaskDispatcher.StateHasChangedAsync(this);
+			NotifyTextChanged();
 		}
-
-		// Raised even when the value is unchanged, so every source push notifies listeners.
-		NotifyTextChanged();
 	}
 
 	// Property Foreground

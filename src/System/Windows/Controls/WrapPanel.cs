@@ -46,7 +46,7 @@ namespace System.Windows.Controls
         {
             get
             {
-                return "display: flex; " + OrientationString + " flex-wrap: wrap; justify-items: stretch; align-items: strech;" + base.RawStyle;
+                return "display: flex; " + OrientationString + " flex-wrap: wrap; justify-items: stretch; align-items: stretch;" + base.RawStyle;
             }
         }
 
