@@ -150,15 +150,37 @@ namespace System.Windows.Controls
         public async void OnPointerMove(PointerEventArgs args)
         {
             if (!IsCapturing) return;
-            await UpdateGrid(args);
+            await UpdateLock.WaitAsync();
+            try
+            {
+                if (IsCapturing) await UpdateGrid(args);
+            }
+            finally
+            {
+                UpdateLock.Release();
+            }
         }
 
         public async void OnPointerUp(PointerEventArgs args)
         {
             if (!IsCapturing) return;
-            await UpdateGrid(args);
-            StopCapture();
+            await UpdateLock.WaitAsync();
+            try
+            {
+                if (IsCapturing) await UpdateGrid(args);
+                StopCapture();
+            }
+            finally
+            {
+                UpdateLock.Release();
+            }
         }
+
+        /// <summary>
+        /// Pointer steps are applied one at a time, so each one measures the lengths that the
+        /// step before it has set.
+        /// </summary>
+        private readonly System.Threading.SemaphoreSlim UpdateLock = new(1, 1);
 
         public string CurrentCursor => Orientation switch
         {
