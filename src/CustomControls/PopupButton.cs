@@ -45,7 +45,7 @@ namespace CustomControls
         protected override async Task OnFirstInit()
         {
             await FirstInit(Parent);
-            IsExpandedBindingResolved = await BindingTree.ParsedBinding<bool>(Parent, DataContext, IsExpandedBinding, WriteIsExpanded, ReadIsExpanded, 1, "PopupButton.IsExpanded");
+            IsExpandedBindingResolved = await BindingTree.ParsedBinding<bool>(Parent, DataContext, IsExpandedBinding, WriteIsExpanded, ReadIsExpanded, Binding<bool>.TwoWay, "PopupButton.IsExpanded");
             HeaderBindingResolved = await BindingTree.ParsedBinding<string>(Parent, DataContext, HeaderBinding, WriteHeader, ReadHeader, 1, "PopupButton.Header");
             ContentBindingResolved = await BindingTree.ParsedBinding<object>(Parent, DataContext, ContentBinding, WriteContent, ReadContent, 1, "PopupButton.Content");
 

@@ -12,6 +12,9 @@ public class Notifier : INotifyPropertyChanged
         field = value;
         PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
     }
+
+    /// <summary>Tells that every property may have changed.</summary>
+    public void ChangedAll() => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(null));
 }
 
 public class Person : Notifier

@@ -135,9 +135,9 @@ namespace WpfLayout.Blazor
         }
 
         public const int ReadSource = 1;
-        public const int WriteSource = 1;
-        public const int OneWay = 1;
-        public const int OneWayToSource = 1;
-        public const int TwoWay = 1;
+        public const int WriteSource = 2;
+        public const int OneWay = ReadSource;
+        public const int OneWayToSource = WriteSource;
+        public const int TwoWay = ReadSource | WriteSource;
     }
 }

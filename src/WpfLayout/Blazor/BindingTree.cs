@@ -525,15 +525,15 @@ namespace WpfLayout.Blazor
         {
             switch (mode)
             {
-                // All explicit modes map to 1, which is the bit the update methods test.
+                // Each mode sets the ReadSource and WriteSource bits that the update methods test.
                 case "":
                     return defaultMode;
                 case "OneWay":
-                    return 1;
+                    return Binding<T>.OneWay;
                 case "OneWayToSource":
-                    return 1;
+                    return Binding<T>.OneWayToSource;
                 case "TwoWay":
-                    return 1;
+                    return Binding<T>.TwoWay;
                 default:
                     // ThrowBindingException never returns; the following return only satisfies the
                     // compiler.
@@ -544,7 +544,7 @@ namespace WpfLayout.Blazor
 
         public static void UpdatePropertyFromSource<T>(Binding<T> binding)
         {
-            if (binding != Binding<T>.None && ((binding.Mode & 1) != 0))
+            if (binding != Binding<T>.None && ((binding.Mode & Binding<T>.ReadSource) != 0))
             {
                 binding.Reader();
             }
@@ -552,7 +552,7 @@ namespace WpfLayout.Blazor
 
         public static void UpdateSourceFromProperty<T>(Binding<T> binding)
         {
-            if (binding != Binding<T>.None && ((binding.Mode & 1) != 0))
+            if (binding != Binding<T>.None && ((binding.Mode & Binding<T>.WriteSource) != 0))
             {
                 binding.Writer();
             }
@@ -574,7 +574,8 @@ namespace WpfLayout.Blazor
             var bindings = new List<IBinding>();
             foreach (var binding in BindingTable[sender])
             {
-                if (IsPropertyMatch(binding, e.PropertyName ?? throw new NullReferenceException()))
+                // A null or empty name means that every property of the source has changed.
+                if (string.IsNullOrEmpty(e.PropertyName) || IsPropertyMatch(binding, e.PropertyName))
                 {
                     bindings.Add(binding);
                 }
@@ -586,7 +587,8 @@ namespace WpfLayout.Blazor
                 if (binding.GetNext(sender, out var nextBinding, out var nextSource))
                     InstallPropertyChangedHandler(nextBinding, nextSource);
 
-                binding.Reader();
+                if ((binding.Mode & Binding<object>.ReadSource) != 0)
+                    binding.Reader();
             }
         }
 

@@ -133,7 +133,7 @@ namespace System.Windows.Controls
 			ComboBoxId = CreateComboBoxId();
 
 			ItemsSourceBindingResolved = await BindingTree.ParsedBinding<Collections.ICollection>( Parent, DataContext, ItemsSourceBinding, WriteItemsSource, ReadItemsSource, 1, "ComboBox.ItemsSource" );
-			SelectedIndexBindingResolved    = await BindingTree.ParsedBinding<int>              ( Parent, DataContext, SelectedIndexBinding   , WriteSelectedIndex   , ReadSelectedIndex   , 1, "ComboBox.SelectedIndex" );
+			SelectedIndexBindingResolved    = await BindingTree.ParsedBinding<int>              ( Parent, DataContext, SelectedIndexBinding   , WriteSelectedIndex   , ReadSelectedIndex   , Binding<int>.TwoWay, "ComboBox.SelectedIndex" );
 			BackgroundBindingResolved       = await BindingTree.ParsedBinding<Media.Brush>      ( Parent, DataContext, BackgroundBinding      , WriteBackground      , ReadBackground      , 1, "ComboBox.Background" );
 			ForegroundBindingResolved       = await BindingTree.ParsedBinding<Media.Brush>      ( Parent, DataContext, ForegroundBinding      , WriteForeground      , ReadForeground      , 1, "ComboBox.Foreground" );
 

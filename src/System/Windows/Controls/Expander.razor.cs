@@ -49,7 +49,7 @@ namespace System.Windows.Controls
         protected override async Task OnFirstInit()
         {
             await FirstInit(Parent);
-            IsExpandedBindingResolved = await BindingTree.ParsedBinding<bool>(Parent, DataContext, IsExpandedBinding, WriteIsExpanded, ReadIsExpanded, 1, "Expander.IsExpanded");
+            IsExpandedBindingResolved = await BindingTree.ParsedBinding<bool>(Parent, DataContext, IsExpandedBinding, WriteIsExpanded, ReadIsExpanded, Binding<bool>.TwoWay, "Expander.IsExpanded");
             HeaderBindingResolved = await BindingTree.ParsedBinding<string>(Parent, DataContext, HeaderBinding, WriteHeader, ReadHeader, 1, "Expander.Header");
             BackgroundBindingResolved = await BindingTree.ParsedBinding<Brush>(Parent, DataContext, BackgroundBinding, WriteBackground, ReadBackground, 1, "Expander.Background");
 

@@ -108,7 +108,7 @@ namespace System.Windows.Controls
             await FirstInit(Parent);
 
             ItemsSourceBindingResolved = await BindingTree.ParsedBinding<ICollection>(Parent, DataContext, ItemsSourceBinding, WriteItemsSource, ReadItemsSource, 1, "ListBox.ItemsSource");
-            SelectedIndexBindingResolved = await BindingTree.ParsedBinding<int>(Parent, DataContext, SelectedIndexBinding, WriteSelectedIndex, ReadSelectedIndex, 1, "ListBox.SelectedIndex");
+            SelectedIndexBindingResolved = await BindingTree.ParsedBinding<int>(Parent, DataContext, SelectedIndexBinding, WriteSelectedIndex, ReadSelectedIndex, Binding<int>.TwoWay, "ListBox.SelectedIndex");
             BackgroundBindingResolved = await BindingTree.ParsedBinding<Brush>(Parent, DataContext, BackgroundBinding, WriteBackground, ReadBackground, 1, "ListBox.Background");
 
             await InvokeAsync(() => BindingTree.UpdatePropertyFromSource(ItemsSourceBindingResolved));

@@ -86,7 +86,7 @@ namespace System.Windows.Controls
             ItemsSourceBindingResolved = await BindingTree.ParsedBinding<ICollection>(Parent, DataContext, ItemsSourceBinding, WriteItemsSource, ReadItemsSource, 1, "ListView.ItemsSource");
             // Each resolved binding wires the Write and Read methods below as the property side of
             // the binding.
-            SelectedIndexBindingResolved = await BindingTree.ParsedBinding<int>(Parent, DataContext, SelectedIndexBinding, WriteSelectedIndex, ReadSelectedIndex, 1, "ListView.SelectedIndex");
+            SelectedIndexBindingResolved = await BindingTree.ParsedBinding<int>(Parent, DataContext, SelectedIndexBinding, WriteSelectedIndex, ReadSelectedIndex, Binding<int>.TwoWay, "ListView.SelectedIndex");
             BackgroundBindingResolved = await BindingTree.ParsedBinding<Brush>(Parent, DataContext, BackgroundBinding, WriteBackground, ReadBackground, 1, "ListView.Background");
 
             // **************************************************

@@ -95,9 +95,9 @@ namespace System.Windows.Controls
 
             // Minimum, maximum and value bind in that order, and source values are pulled in the
             // same order, so the range exists before the value is set.
-            MinimumBindingResolved = await BindingTree.ParsedBinding<double>(Parent, DataContext, MinimumBinding, WriteMinimum, ReadMinimum, 1, "ProgressBar.Minimum");
-            MaximumBindingResolved = await BindingTree.ParsedBinding<double>(Parent, DataContext, MaximumBinding, WriteMaximum, ReadMaximum, 1, "ProgressBar.Maximum");
-            ValueBindingResolved = await BindingTree.ParsedBinding<double>(Parent, DataContext, ValueBinding, WriteValue, ReadValue, 1, "ProgressBar.Value");
+            MinimumBindingResolved = await BindingTree.ParsedBinding<double>(Parent, DataContext, MinimumBinding, WriteMinimum, ReadMinimum, Binding<double>.TwoWay, "ProgressBar.Minimum");
+            MaximumBindingResolved = await BindingTree.ParsedBinding<double>(Parent, DataContext, MaximumBinding, WriteMaximum, ReadMaximum, Binding<double>.TwoWay, "ProgressBar.Maximum");
+            ValueBindingResolved = await BindingTree.ParsedBinding<double>(Parent, DataContext, ValueBinding, WriteValue, ReadValue, Binding<double>.TwoWay, "ProgressBar.Value");
 
             await InvokeAsync(() => BindingTree.UpdatePropertyFromSource(MinimumBindingResolved));
             await InvokeAsync(() => BindingTree.UpdatePropertyFromSource(MaximumBindingResolved));

@@ -86,7 +86,7 @@ namespace System.Windows.Controls
             RadioButtonId = WpfLayout.Blazor.ControlTools.CreateRadioButtonId();
 
             // Bindings
-            IsCheckedBindingResolved = await WpfLayout.Blazor.BindingTree.ParsedBinding(Parent, DataContext, IsCheckedBinding, WriteIsChecked, ReadIsChecked, 1, "RadioButton.IsChecked");
+            IsCheckedBindingResolved = await WpfLayout.Blazor.BindingTree.ParsedBinding(Parent, DataContext, IsCheckedBinding, WriteIsChecked, ReadIsChecked, Binding<bool>.TwoWay, "RadioButton.IsChecked");
             // The literal 1 and the name string go to ParsedBinding unchanged.
             ForegroundBindingResolved = await WpfLayout.Blazor.BindingTree.ParsedBinding(Parent, DataContext, ForegroundBinding, WriteForeground, ReadForeground, 1, "RadioButton.Foreground");
 

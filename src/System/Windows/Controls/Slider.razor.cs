@@ -73,11 +73,11 @@ namespace System.Windows.Controls
             await FirstInit(Parent);
 
             // Bindings
-            MinimumBindingResolved = await WpfLayout.Blazor.BindingTree.ParsedBinding(Parent, DataContext, MinimumBinding, WriteMinimum, ReadMinimum, 1, "Slider.Minimum");
+            MinimumBindingResolved = await WpfLayout.Blazor.BindingTree.ParsedBinding(Parent, DataContext, MinimumBinding, WriteMinimum, ReadMinimum, Binding<double>.TwoWay, "Slider.Minimum");
             // Minimum and maximum are resolved and pulled before the value, but nothing clamps the
             // value to that range.
-            MaximumBindingResolved = await WpfLayout.Blazor.BindingTree.ParsedBinding(Parent, DataContext, MaximumBinding, WriteMaximum, ReadMaximum, 1, "Slider.Maximum");
-            ValueBindingResolved = await WpfLayout.Blazor.BindingTree.ParsedBinding(Parent, DataContext, ValueBinding, WriteValue, ReadValue, 1, "Slider.Value");
+            MaximumBindingResolved = await WpfLayout.Blazor.BindingTree.ParsedBinding(Parent, DataContext, MaximumBinding, WriteMaximum, ReadMaximum, Binding<double>.TwoWay, "Slider.Maximum");
+            ValueBindingResolved = await WpfLayout.Blazor.BindingTree.ParsedBinding(Parent, DataContext, ValueBinding, WriteValue, ReadValue, Binding<double>.TwoWay, "Slider.Value");
 
             // Update from bindings or fallback values
             await InvokeAsync(() => { WpfLayout.Blazor.BindingTree.UpdatePropertyFromSource(MinimumBindingResolved); });

@@ -90,7 +90,7 @@ namespace System.Windows.Controls
                 WriteItemsSource, ReadItemsSource, 1, "TabControl.ItemsSource");
 
             SelectedIndexBindingResolved = await BindingTree.ParsedBinding<int>(Parent, DataContext, SelectedIndexBinding,
-                WriteSelectedIndex, ReadSelectedIndex, 1, "TabControl.SelectedIndex");
+                WriteSelectedIndex, ReadSelectedIndex, Binding<int>.TwoWay, "TabControl.SelectedIndex");
 
             BackgroundBindingResolved = await BindingTree.ParsedBinding<Brush>(Parent, DataContext, BackgroundBinding,
                 WriteBackground, ReadBackground, 1, "TabControl.Background");

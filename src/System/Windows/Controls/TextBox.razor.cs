@@ -23,7 +23,7 @@ public class TextBox : ControlElement
 		// Bindings are resolved only after FirstInit, which sets DataContext; each pairs a writer
 		// and a reader so the binding tree can push and pull values.
 		TextBindingResolved = await BindingTree.ParsedBinding<string>(Parent, DataContext, TextBinding,
-			value => WriteText(value), () => ReadText(), 1, "TextBox.Text");
+			value => WriteText(value), () => ReadText(), Binding<string>.TwoWay, "TextBox.Text");
 
 		ForegroundBindingResolved = await BindingTree.ParsedBinding<Brush>(Parent, DataContext, ForegroundBinding,
 			value => WriteForeground(value), () => ReadForeground(), 1, "TextBox.Foreground");

@@ -14,7 +14,7 @@ namespace System.Windows.Controls
 
 		protected override async Task ParseIsCheckedBinding()
 		{
-			IsCheckedBindingResolved = await BindingTree.ParsedBinding<bool>( Parent, DataContext, IsCheckedBinding, WriteIsChecked, ReadIsChecked, 1, "CheckBox.IsChecked" );
+			IsCheckedBindingResolved = await BindingTree.ParsedBinding<bool>( Parent, DataContext, IsCheckedBinding, WriteIsChecked, ReadIsChecked, Binding<bool>.TwoWay, "CheckBox.IsChecked" );
 		}
 
 		protected override async Task InitializeIsCheckedBinding()
