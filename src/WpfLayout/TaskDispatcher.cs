@@ -28,7 +28,7 @@ namespace WpfLayout
         static readonly TimeSpan DispatchMinTime =
             TimeSpan.FromMilliseconds(50);
 
-        static Dictionary<ComponentBase, TaskDispatcher> TaskDispatcherCache = new();
+        static System.Runtime.CompilerServices.ConditionalWeakTable<ComponentBase, TaskDispatcher> TaskDispatcherCache = new();
 
         ComponentBase? Page;
 
@@ -42,17 +42,12 @@ namespace WpfLayout
         Timer? DispatchTimer;
 
         /// <summary>
-        /// Keeps one dispatcher per page in a static cache. Repeated calls for the same page return
-        /// the same instance and the same queue.
+        /// Keeps one dispatcher per page in a static cache that holds it only as long as the page
+        /// lives. Repeated calls for the same page return the same instance and the same queue.
         /// </summary>
         public static TaskDispatcher Create(ComponentBase page)
         {
-            if (!TaskDispatcherCache.ContainsKey(page))
-            {
-                TaskDispatcherCache[page] = new TaskDispatcher(page);
-            }
-
-            return TaskDispatcherCache[page];
+            return TaskDispatcherCache.GetValue(page, key => new TaskDispatcher(key));
         }
 
         /// <annotation>
@@ -81,7 +76,11 @@ namespace WpfLayout
                 new Timer(new TimerCallback(this.DispatchTimerCallback));
         }
 
-        private Queue<TaskDispatcherItem> DispatchItemsQueue = new();
+        /// <summary>
+        /// Concurrent, because the timer callback takes items on a pool thread while calls add
+        /// them on the UI thread.
+        /// </summary>
+        private System.Collections.Concurrent.ConcurrentQueue<TaskDispatcherItem> DispatchItemsQueue = new();
 
         MethodInfo FindInvokeMethod(Type firstParameterType)
         {
@@ -122,9 +121,12 @@ namespace WpfLayout
         /// </summary>
         static public void StateHasChangedAsync(WpfElement component)
         {
-            if (!DirtyComponentList.Contains(component))
+            lock (DirtyComponentList)
             {
-                DirtyComponentList.Add(component);
+                if (!DirtyComponentList.Contains(component))
+                {
+                    DirtyComponentList.Add(component);
+                }
             }
 
             if (null == RenderTimer)
@@ -143,9 +145,15 @@ namespace WpfLayout
             // Takes a snapshot and then clears the list. Components marked during the awaits below
             // join the next batch instead of changing the list being enumerated, which would
             // throw.
-            List<WpfElement> workList = new(DirtyComponentList);
+            List<WpfElement> workList;
 
-            DirtyComponentList.Clear();
+            // Copy and clear happen together, so a component marked from another thread in
+            // between is not lost.
+            lock (DirtyComponentList)
+            {
+                workList = new(DirtyComponentList);
+                DirtyComponentList.Clear();
+            }
 
             foreach (WpfElement component in workList)
             {
@@ -243,7 +251,7 @@ namespace WpfLayout
 
             for (int i = 0; i < count; i++)
             {
-                TaskDispatcherItem item = DispatchItemsQueue.Dequeue();
+                if (!DispatchItemsQueue.TryDequeue(out TaskDispatcherItem? item)) break;
 
                 object[] parameters = new object[] { item.Parameter };
 
