@@ -308,6 +308,9 @@ namespace WpfLayout.Blazor
                 builder.AddAttribute(20, "class", "itemcollection-menu-nested");
                 builder.AddAttribute(21, "style", NestedMenuStyle);
                 builder.OpenComponent<ItemCollectionPresenter>(22);
+                // Keyed by the open item, so a submenu opened straight from a sibling's is a new
+                // presenter that reports its own bounds on its first render.
+                builder.SetKey(SelectedMenuItem);
                 builder.AddAttribute(23, nameof(Items), SelectedMenuItem.Items);
                 builder.AddAttribute(24, nameof(ParentPresenter), this);
                 builder.CloseComponent();
