@@ -291,6 +291,11 @@ namespace CustomControls
             {
                 return $"background-color: {ControlTools.DefaultPressed}";
             }
+            // The highlight array may be unbound, and so smaller than the panel.
+            if(x < HighlightArray.LengthX && y < HighlightArray.LengthY && HighlightArray.At(x, y))
+            {
+                return $"background-color: {ControlTools.DefaultHover}";
+            }
             return string.Empty;
         }
 

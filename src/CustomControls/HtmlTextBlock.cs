@@ -157,8 +157,15 @@ namespace CustomControls
         {
             get
             {
-                return WidthString + HeightString + FontFamilyString + OpacityString;
+                // The family comes from FontFamilyString; the rest of the font and the colour from
+                // FontToStyle.
+                return WidthString + HeightString + FontFamilyString + ControlTools.FontToStyle(string.Empty, FontStyle, FontWeight, FontSize, Foreground) + BackgroundString + OpacityStringWithoutBackground;
             }
+        }
+
+        protected virtual string BackgroundString
+        {
+            get => Background != System.Windows.Media.Brushes.Transparent ? "background-color: " + Background + "; " : string.Empty;
         }
 
         protected virtual string FontFamilyString

@@ -50,6 +50,7 @@ public class ViewModel : Notifier
     public CustomControls.BidimensionalArray<System.Windows.Media.Brush> Colors { get; set; } = null!;
     public CustomControls.BidimensionalArray<string> Tips { get; set; } = null!;
     public CustomControls.BidimensionalArray<bool> Mask { get; set; } = null!;
+    public CustomControls.BidimensionalArray<bool> Highlight { get; set; } = null!;
     public List<Person> People { get; } = new() { new() { Name = "Bob" }, new() { Name = "Ann" } };
 }
 
