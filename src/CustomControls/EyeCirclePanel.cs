@@ -34,11 +34,11 @@ namespace CustomControls
         {
             await FirstInit(Parent);
 
-            TypeArrayBindingResolved = await BindingTree.ParsedBinding<BidimensionalArray<EyeCircleType>>(Parent, DataContext, TypeArrayBinding, WriteTypeArray, ReadTypeArray, 1, "EyeCirclePanel.TypeArray");
-            ForegroundArrayBindingResolved = await BindingTree.ParsedBinding<BidimensionalArray<System.Windows.Media.Brush>>(Parent, DataContext, ForegroundArrayBinding, WriteForegroundArray, ReadForegroundArray, 1, "EyeCirclePanel.ForegroundArray");
-            ToolTipArrayBindingResolved = await BindingTree.ParsedBinding<BidimensionalArray<string>>(Parent, DataContext, ToolTipArrayBinding, WriteToolTipArray, ReadToolTipArray, 1, "EyeCirclePanel.ToolTipArray");
-            MaskArrayBindingResolved = await BindingTree.ParsedBinding<BidimensionalArray<bool>>(Parent, DataContext, MaskArrayBinding, WriteMaskArray, ReadMaskArray, 1, "EyeCirclePanel.MaskArray");
-            HighlightArrayBindingResolved = await BindingTree.ParsedBinding<BidimensionalArray<bool>>(Parent, DataContext, HighlightArrayBinding, WriteHighlightArray, ReadHighlightArray, 1, "EyeCirclePanel.HighlightArray");
+            TypeArrayBindingResolved = await BindingTree.ParsedBinding<BidimensionalArray<EyeCircleType>>(Parent, DataContext, TypeArrayBinding, WriteTypeArray, ReadTypeArray, Binding<BidimensionalArray<EyeCircleType>>.OneWay, "EyeCirclePanel.TypeArray");
+            ForegroundArrayBindingResolved = await BindingTree.ParsedBinding<BidimensionalArray<System.Windows.Media.Brush>>(Parent, DataContext, ForegroundArrayBinding, WriteForegroundArray, ReadForegroundArray, Binding<BidimensionalArray<System.Windows.Media.Brush>>.OneWay, "EyeCirclePanel.ForegroundArray");
+            ToolTipArrayBindingResolved = await BindingTree.ParsedBinding<BidimensionalArray<string>>(Parent, DataContext, ToolTipArrayBinding, WriteToolTipArray, ReadToolTipArray, Binding<BidimensionalArray<string>>.OneWay, "EyeCirclePanel.ToolTipArray");
+            MaskArrayBindingResolved = await BindingTree.ParsedBinding<BidimensionalArray<bool>>(Parent, DataContext, MaskArrayBinding, WriteMaskArray, ReadMaskArray, Binding<BidimensionalArray<bool>>.OneWay, "EyeCirclePanel.MaskArray");
+            HighlightArrayBindingResolved = await BindingTree.ParsedBinding<BidimensionalArray<bool>>(Parent, DataContext, HighlightArrayBinding, WriteHighlightArray, ReadHighlightArray, Binding<BidimensionalArray<bool>>.OneWay, "EyeCirclePanel.HighlightArray");
 
             await InvokeAsync(() => BindingTree.UpdatePropertyFromSource(TypeArrayBindingResolved));
             await InvokeAsync(() => BindingTree.UpdatePropertyFromSource(ForegroundArrayBindingResolved));

@@ -61,9 +61,9 @@ namespace CustomControls
         {
             await FirstInit(Parent);
 
-            TextBindingResolved = await BindingTree.ParsedBinding<string>(Parent, DataContext, TextBinding, WriteText, ReadText, 1, "HtmlTextBlock.Text");
-            ForegroundBindingResolved = await BindingTree.ParsedBinding<System.Windows.Media.Brush>(Parent, DataContext, ForegroundBinding, WriteForeground, ReadForeground, 1, "HtmlTextBlock.Foreground");
-            BackgroundBindingResolved = await BindingTree.ParsedBinding<System.Windows.Media.Brush>(Parent, DataContext, BackgroundBinding, WriteBackground, ReadBackground, 1, "HtmlTextBlock.Background");
+            TextBindingResolved = await BindingTree.ParsedBinding<string>(Parent, DataContext, TextBinding, WriteText, ReadText, Binding<string>.OneWay, "HtmlTextBlock.Text");
+            ForegroundBindingResolved = await BindingTree.ParsedBinding<System.Windows.Media.Brush>(Parent, DataContext, ForegroundBinding, WriteForeground, ReadForeground, Binding<System.Windows.Media.Brush>.OneWay, "HtmlTextBlock.Foreground");
+            BackgroundBindingResolved = await BindingTree.ParsedBinding<System.Windows.Media.Brush>(Parent, DataContext, BackgroundBinding, WriteBackground, ReadBackground, Binding<System.Windows.Media.Brush>.OneWay, "HtmlTextBlock.Background");
 
             await InvokeAsync(() => BindingTree.UpdatePropertyFromSource(TextBindingResolved));
             await InvokeAsync(() => BindingTree.UpdatePropertyFromSource(ForegroundBindingResolved));

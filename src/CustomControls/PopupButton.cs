@@ -46,8 +46,8 @@ namespace CustomControls
         {
             await FirstInit(Parent);
             IsExpandedBindingResolved = await BindingTree.ParsedBinding<bool>(Parent, DataContext, IsExpandedBinding, WriteIsExpanded, ReadIsExpanded, Binding<bool>.TwoWay, "PopupButton.IsExpanded");
-            HeaderBindingResolved = await BindingTree.ParsedBinding<string>(Parent, DataContext, HeaderBinding, WriteHeader, ReadHeader, 1, "PopupButton.Header");
-            ContentBindingResolved = await BindingTree.ParsedBinding<object>(Parent, DataContext, ContentBinding, WriteContent, ReadContent, 1, "PopupButton.Content");
+            HeaderBindingResolved = await BindingTree.ParsedBinding<string>(Parent, DataContext, HeaderBinding, WriteHeader, ReadHeader, Binding<string>.OneWay, "PopupButton.Header");
+            ContentBindingResolved = await BindingTree.ParsedBinding<object>(Parent, DataContext, ContentBinding, WriteContent, ReadContent, Binding<object>.OneWay, "PopupButton.Content");
 
             await InvokeAsync(() => BindingTree.UpdatePropertyFromSource(IsExpandedBindingResolved));
             await InvokeAsync(() => BindingTree.UpdatePropertyFromSource(HeaderBindingResolved));
