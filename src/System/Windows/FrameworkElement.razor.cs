@@ -85,19 +85,19 @@ namespace System.Windows
             VisibilityBindingResolved = await BindingTree.ParsedBinding<Visibility>(
                 parent, DataContext, VisibilityBinding,
                 WriteVisibility, ReadVisibility,
-                1, "FrameworkElement.Visibility");
+                Binding<Visibility>.OneWay, "FrameworkElement.Visibility");
             IsEnabledBindingResolved = await BindingTree.ParsedBinding<bool>(
                 parent, DataContext, IsEnabledBinding,
                 WriteIsEnabled, ReadIsEnabled,
-                1, "FrameworkElement.IsEnabled");
+                Binding<bool>.OneWay, "FrameworkElement.IsEnabled");
             ContextMenuBindingResolved = await BindingTree.ParsedBinding<ContextMenu>(
                 parent, DataContext, ContextMenuBinding,
                 WriteContextMenu, ReadContextMenu,
-                1, "FrameworkElement.ContextMenu");
+                Binding<ContextMenu>.OneWay, "FrameworkElement.ContextMenu");
             ToolTipBindingResolved = await BindingTree.ParsedBinding<string>(
                 parent, DataContext, ToolTipBinding,
                 WriteToolTip, ReadToolTip,
-                1, "FrameworkElement.ToolTip");
+                Binding<string>.OneWay, "FrameworkElement.ToolTip");
 
             // With no visibility binding and no init value, the element becomes Visible. The field
             // starts as Collapsed, so the element is only shown once first init reaches this
@@ -510,7 +510,7 @@ namespace System.Windows
         /// Horizontal and vertical both write the same AlignmentString, so whichever is called last
         /// wins.
         /// </summary>
-        public virtual void SetHorizontalAligmentString(HorizontalAlignment horizontalAlignment) {
+        public virtual void SetHorizontalAlignmentString(HorizontalAlignment horizontalAlignment) {
             if (horizontalAlignment == HorizontalAlignment.Default) {
                 horizontalAlignment = DefaultHorizontalAlignment;
             }

@@ -39,7 +39,7 @@ namespace System.Windows.Controls
 
                 },
                 () => ReadBackground(),
-                1,
+                Binding<Brush>.OneWay,
                 "Border.Background"
                 );
                 // Pushes the bound source value into Background once, so the first render uses the
@@ -206,10 +206,10 @@ namespace System.Windows.Controls
             {
                 // Padding is dropped when the child is collapsed, so an empty border does not keep
                 // the padded size. With no child, padding still applies.
-                var a1 = Child == null ? string.Empty : FrameworkElement.SingleGridDisplayAlignment(Child);
-                var a2 = Child != null && Child.Visibility == Visibility.Collapsed ? string.Empty : WpfLayout.Blazor.ControlTools.PaddingString(Padding);
+                var alignment = Child == null ? string.Empty : FrameworkElement.SingleGridDisplayAlignment(Child);
+                var padding = Child != null && Child.Visibility == Visibility.Collapsed ? string.Empty : WpfLayout.Blazor.ControlTools.PaddingString(Padding);
 
-                return a1 + a2 + HitTestString;
+                return alignment + padding + HitTestString;
             }
         }
 

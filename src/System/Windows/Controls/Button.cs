@@ -95,9 +95,9 @@ namespace System.Windows.Controls
             // Bindings are resolved here rather than in parameter setters. The Write/Read
             // delegates let the binding tree push source values into the fields and read them
             // back.
-            CommandParameterBindingResolved = await BindingTree.ParsedBinding<object?>(Parent, DataContext, CommandParameterBinding, WriteCommandParameter, ReadCommandParameter, 1, "Button.CommandParameter");
-            ForegroundBindingResolved = await BindingTree.ParsedBinding<Brush>(Parent, DataContext, ForegroundBinding, WriteForeground, ReadForeground, 1, "Button.Foreground");
-            ImageBindingResolved = await BindingTree.ParsedBinding<string>(Parent, DataContext, ImageBinding, WriteImage, ReadImage, 1, "Button.Image");
+            CommandParameterBindingResolved = await BindingTree.ParsedBinding<object?>(Parent, DataContext, CommandParameterBinding, WriteCommandParameter, ReadCommandParameter, Binding<object?>.OneWay, "Button.CommandParameter");
+            ForegroundBindingResolved = await BindingTree.ParsedBinding<Brush>(Parent, DataContext, ForegroundBinding, WriteForeground, ReadForeground, Binding<Brush>.OneWay, "Button.Foreground");
+            ImageBindingResolved = await BindingTree.ParsedBinding<string>(Parent, DataContext, ImageBinding, WriteImage, ReadImage, Binding<string>.OneWay, "Button.Image");
 
             // Each initial source-to-property transfer is marshalled onto the renderer's sync
             // context. The Write methods it calls request a re-render.
@@ -260,7 +260,7 @@ namespace System.Windows.Controls
         /// "Text|*.txt|Images|*.png" gives ".txt,.png". A match must have at least 6 chars
         /// remaining, so a short extension at the very end of the filter is not included.
         /// </summary>
-        public string AcceptedFomats
+        public string AcceptedFormats
         {
             get
             {

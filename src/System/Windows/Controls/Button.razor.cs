@@ -134,11 +134,11 @@ namespace System.Windows.Controls
             // used at several outer positions without clashing.
             builder.OpenRegion(sequence);
             builder.OpenComponent<InputFile>(0);
-            builder.AddAttribute(1, "id", (object)ButtonUniqueId(inputPrefix));
+            builder.AddAttribute(1, "id", ButtonUniqueId(inputPrefix));
             builder.AddAttribute(2, "OnChange", EventCallback.Factory.Create<InputFileChangeEventArgs>(this, OnFileSelected));
-            builder.AddAttribute(3, "accept", (object)AcceptedFomats);
-            builder.AddAttribute(4, "multiple", (object)IsMultiple);
-            builder.AddAttribute(5, "disabled", (object)IsDisabled);
+            builder.AddAttribute(3, "accept", AcceptedFormats);
+            builder.AddAttribute(4, "multiple", IsMultiple);
+            builder.AddAttribute(5, "disabled", IsDisabled);
             builder.CloseComponent();
             builder.CloseRegion();
         }
@@ -147,8 +147,8 @@ namespace System.Windows.Controls
         {
             builder.OpenRegion(sequence);
             builder.OpenComponent<DynamicComponent>(0);
-            builder.AddAttribute(1, "Type", (object)ContentTemplateHostType);
-            builder.AddAttribute(2, "Parameters", (object)ContentParameterDictionary);
+            builder.AddAttribute(1, "Type", ContentTemplateHostType);
+            builder.AddAttribute(2, "Parameters", ContentParameterDictionary);
             builder.CloseComponent();
             builder.CloseRegion();
         }

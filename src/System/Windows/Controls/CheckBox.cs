@@ -100,7 +100,7 @@ namespace System.Windows.Controls
 			CheckBoxId = ControlTools.CreateCheckBoxId();
 
 			await ParseIsCheckedBinding();
-			ForegroundBindingResolved = await BindingTree.ParsedBinding<Media.Brush>( Parent, DataContext, ForegroundBinding, WriteForeground, ReadForeground, 1, "CheckBox.Foreground" );
+			ForegroundBindingResolved = await BindingTree.ParsedBinding<Media.Brush>( Parent, DataContext, ForegroundBinding, WriteForeground, ReadForeground, Binding<Media.Brush>.OneWay, "CheckBox.Foreground" );
 
 			await InitializeIsCheckedBinding();
 

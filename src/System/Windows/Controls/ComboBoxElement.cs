@@ -132,10 +132,10 @@ namespace System.Windows.Controls
 
 			ComboBoxId = CreateComboBoxId();
 
-			ItemsSourceBindingResolved = await BindingTree.ParsedBinding<Collections.ICollection>( Parent, DataContext, ItemsSourceBinding, WriteItemsSource, ReadItemsSource, 1, "ComboBox.ItemsSource" );
+			ItemsSourceBindingResolved = await BindingTree.ParsedBinding<Collections.ICollection>( Parent, DataContext, ItemsSourceBinding, WriteItemsSource, ReadItemsSource, Binding<Collections.ICollection>.OneWay, "ComboBox.ItemsSource" );
 			SelectedIndexBindingResolved    = await BindingTree.ParsedBinding<int>              ( Parent, DataContext, SelectedIndexBinding   , WriteSelectedIndex   , ReadSelectedIndex   , Binding<int>.TwoWay, "ComboBox.SelectedIndex" );
-			BackgroundBindingResolved       = await BindingTree.ParsedBinding<Media.Brush>      ( Parent, DataContext, BackgroundBinding      , WriteBackground      , ReadBackground      , 1, "ComboBox.Background" );
-			ForegroundBindingResolved       = await BindingTree.ParsedBinding<Media.Brush>      ( Parent, DataContext, ForegroundBinding      , WriteForeground      , ReadForeground      , 1, "ComboBox.Foreground" );
+			BackgroundBindingResolved       = await BindingTree.ParsedBinding<Media.Brush>      ( Parent, DataContext, BackgroundBinding      , WriteBackground      , ReadBackground      , Binding<Media.Brush>.OneWay, "ComboBox.Background" );
+			ForegroundBindingResolved       = await BindingTree.ParsedBinding<Media.Brush>      ( Parent, DataContext, ForegroundBinding      , WriteForeground      , ReadForeground      , Binding<Media.Brush>.OneWay, "ComboBox.Foreground" );
 
 			// A bound ItemsSource takes precedence; ItemsSourceInit is used only when no binding
 			// was given.
@@ -145,9 +145,9 @@ namespace System.Windows.Controls
 			{
 				var ComboBoxItems = new Collections.Generic.List<string>();
 				// Example: "Red; Green ;Blue" becomes Red, Green, Blue; empty entries are kept.
-				var t = ItemsSourceInit.Split( ';' );
-				for( var x=0; x<t.Length; x++ )
-					ComboBoxItems.Add( t[x].Trim() );
+				var entries = ItemsSourceInit.Split( ';' );
+				for( var x=0; x<entries.Length; x++ )
+					ComboBoxItems.Add( entries[x].Trim() );
 
 				await InvokeAsync( () => WriteItemsSource( ComboBoxItems ) );
 			}

@@ -55,8 +55,8 @@ namespace System.Windows.Controls
             InitTemplateResources();
 
             await FirstInit(Parent);
-            ContentBindingResolved = await BindingTree.ParsedBinding<object>(Parent, DataContext, ContentBinding, WriteContent, ReadContent, 1, "ContentControl.Content");
-            ForegroundBindingResolved = await BindingTree.ParsedBinding<Brush>(Parent, DataContext, ForegroundBinding, WriteForeground, ReadForeground, 1, "TextBlock.Foreground");
+            ContentBindingResolved = await BindingTree.ParsedBinding<object>(Parent, DataContext, ContentBinding, WriteContent, ReadContent, Binding<object>.OneWay, "ContentControl.Content");
+            ForegroundBindingResolved = await BindingTree.ParsedBinding<Brush>(Parent, DataContext, ForegroundBinding, WriteForeground, ReadForeground, Binding<Brush>.OneWay, "TextBlock.Foreground");
 
             await InvokeAsync(() => BindingTree.UpdatePropertyFromSource(ContentBindingResolved));
             await InvokeAsync(() => BindingTree.UpdatePropertyFromSource(ForegroundBindingResolved));

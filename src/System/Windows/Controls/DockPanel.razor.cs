@@ -21,7 +21,7 @@ public class DockPanel : Panel
 		await FirstInit(Parent);
 
 		BackgroundBindingResolved = await BindingTree.ParsedBinding<Brush>(Parent, DataContext, BackgroundBinding,
-			value => WriteBackground(value), () => ReadBackground(), 1, "DockPanel.Background");
+			value => WriteBackground(value), () => ReadBackground(), Binding<Brush>.OneWay, "DockPanel.Background");
 
 		// Applies the initial background from the bound source after the binding is resolved.
 		await InvokeAsync(()=>BindingTree.UpdatePropertyFromSource(BackgroundBindingResolved));

@@ -50,8 +50,8 @@ namespace System.Windows.Controls
         {
             await FirstInit(Parent);
             IsExpandedBindingResolved = await BindingTree.ParsedBinding<bool>(Parent, DataContext, IsExpandedBinding, WriteIsExpanded, ReadIsExpanded, Binding<bool>.TwoWay, "Expander.IsExpanded");
-            HeaderBindingResolved = await BindingTree.ParsedBinding<string>(Parent, DataContext, HeaderBinding, WriteHeader, ReadHeader, 1, "Expander.Header");
-            BackgroundBindingResolved = await BindingTree.ParsedBinding<Brush>(Parent, DataContext, BackgroundBinding, WriteBackground, ReadBackground, 1, "Expander.Background");
+            HeaderBindingResolved = await BindingTree.ParsedBinding<string>(Parent, DataContext, HeaderBinding, WriteHeader, ReadHeader, Binding<string>.OneWay, "Expander.Header");
+            BackgroundBindingResolved = await BindingTree.ParsedBinding<Brush>(Parent, DataContext, BackgroundBinding, WriteBackground, ReadBackground, Binding<Brush>.OneWay, "Expander.Background");
 
             await InvokeAsync(() => BindingTree.UpdatePropertyFromSource(IsExpandedBindingResolved));
             await InvokeAsync(() => BindingTree.UpdatePropertyFromSource(HeaderBindingResolved));

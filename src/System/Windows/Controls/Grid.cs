@@ -53,7 +53,7 @@ namespace System.Windows.Controls
             // DataContext.
             await FirstInit(Parent);
 
-            BackgroundBindingResolved = await BindingTree.ParsedBinding<Media.Brush>(Parent, DataContext, BackgroundBinding, WriteBackground, ReadBackground, 1, "Grid.Background");
+            BackgroundBindingResolved = await BindingTree.ParsedBinding<Media.Brush>(Parent, DataContext, BackgroundBinding, WriteBackground, ReadBackground, Binding<Media.Brush>.OneWay, "Grid.Background");
 
             // Pushes the current source value into the background once the binding exists.
             await InvokeAsync(() => BindingTree.UpdatePropertyFromSource(BackgroundBindingResolved));

@@ -51,7 +51,7 @@ namespace System.Windows.Controls
         {
             await FirstInit(Parent);
 
-            BackgroundBindingResolved = await BindingTree.ParsedBinding<MediaBrush>(Parent, DataContext, BackgroundBinding, WriteBackground, ReadBackground, 1, "GridSplitter.Background");
+            BackgroundBindingResolved = await BindingTree.ParsedBinding<MediaBrush>(Parent, DataContext, BackgroundBinding, WriteBackground, ReadBackground, Binding<MediaBrush>.OneWay, "GridSplitter.Background");
             await InvokeAsync(() => BindingTree.UpdatePropertyFromSource(BackgroundBindingResolved));
 
             base.SetIsFirstInitCompleted();

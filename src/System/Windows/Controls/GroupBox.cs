@@ -100,9 +100,9 @@ namespace System.Windows.Controls
         {
             await FirstInit(Parent);
 
-            HeaderBindingResolved = await BindingTree.ParsedBinding<string>(Parent, DataContext, HeaderBinding, WriteHeader, ReadHeader, 1, "GroupBox.Header");
-            ForegroundBindingResolved = await BindingTree.ParsedBinding<MediaBrush>(Parent, DataContext, ForegroundBinding, WriteForeground, ReadForeground, 1, "GroupBox.Foreground");
-            BackgroundBindingResolved = await BindingTree.ParsedBinding<MediaBrush>(Parent, DataContext, BackgroundBinding, WriteBackground, ReadBackground, 1, "GroupBox.Background");
+            HeaderBindingResolved = await BindingTree.ParsedBinding<string>(Parent, DataContext, HeaderBinding, WriteHeader, ReadHeader, Binding<string>.OneWay, "GroupBox.Header");
+            ForegroundBindingResolved = await BindingTree.ParsedBinding<MediaBrush>(Parent, DataContext, ForegroundBinding, WriteForeground, ReadForeground, Binding<MediaBrush>.OneWay, "GroupBox.Foreground");
+            BackgroundBindingResolved = await BindingTree.ParsedBinding<MediaBrush>(Parent, DataContext, BackgroundBinding, WriteBackground, ReadBackground, Binding<MediaBrush>.OneWay, "GroupBox.Background");
 
             await InvokeAsync(() => BindingTree.UpdatePropertyFromSource(HeaderBindingResolved));
             await InvokeAsync(() => BindingTree.UpdatePropertyFromSource(ForegroundBindingResolved));

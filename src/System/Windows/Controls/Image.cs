@@ -46,7 +46,7 @@ namespace System.Windows.Controls
 
             // Bindings need the parent chain set up by FirstInit; completion is signalled only
             // after the source value is pulled.
-            SourceBindingResolved = await BindingTree.ParsedBinding<string>(Parent, DataContext, SourceBinding, WriteSource, ReadSource, 1, "Image.Source");
+            SourceBindingResolved = await BindingTree.ParsedBinding<string>(Parent, DataContext, SourceBinding, WriteSource, ReadSource, Binding<string>.OneWay, "Image.Source");
             await InvokeAsync(() => BindingTree.UpdatePropertyFromSource(SourceBindingResolved));
 
             base.SetIsFirstInitCompleted();

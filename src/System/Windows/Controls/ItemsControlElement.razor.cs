@@ -92,8 +92,8 @@ namespace System.Windows.Controls
             // against them.
             await FirstInit(Parent);
 
-            ItemsSourceBindingResolved = await BindingTree.ParsedBinding<ICollection>(Parent, DataContext, ItemsSourceBinding, WriteItemsSource, ReadItemsSource, 1, "ItemsControl.ItemsSource");
-            BackgroundBindingResolved = await BindingTree.ParsedBinding<Brush>(Parent, DataContext, BackgroundBinding, WriteBackground, ReadBackground, 1, "ItemsControl.Background");
+            ItemsSourceBindingResolved = await BindingTree.ParsedBinding<ICollection>(Parent, DataContext, ItemsSourceBinding, WriteItemsSource, ReadItemsSource, Binding<ICollection>.OneWay, "ItemsControl.ItemsSource");
+            BackgroundBindingResolved = await BindingTree.ParsedBinding<Brush>(Parent, DataContext, BackgroundBinding, WriteBackground, ReadBackground, Binding<Brush>.OneWay, "ItemsControl.Background");
 
             // The items are pushed before the background, so the generator is filled before any
             // render that shows the new background.

@@ -107,9 +107,9 @@ namespace System.Windows.Controls
         {
             await FirstInit(Parent);
 
-            ItemsSourceBindingResolved = await BindingTree.ParsedBinding<ICollection>(Parent, DataContext, ItemsSourceBinding, WriteItemsSource, ReadItemsSource, 1, "ListBox.ItemsSource");
+            ItemsSourceBindingResolved = await BindingTree.ParsedBinding<ICollection>(Parent, DataContext, ItemsSourceBinding, WriteItemsSource, ReadItemsSource, Binding<ICollection>.OneWay, "ListBox.ItemsSource");
             SelectedIndexBindingResolved = await BindingTree.ParsedBinding<int>(Parent, DataContext, SelectedIndexBinding, WriteSelectedIndex, ReadSelectedIndex, Binding<int>.TwoWay, "ListBox.SelectedIndex");
-            BackgroundBindingResolved = await BindingTree.ParsedBinding<Brush>(Parent, DataContext, BackgroundBinding, WriteBackground, ReadBackground, 1, "ListBox.Background");
+            BackgroundBindingResolved = await BindingTree.ParsedBinding<Brush>(Parent, DataContext, BackgroundBinding, WriteBackground, ReadBackground, Binding<Brush>.OneWay, "ListBox.Background");
 
             await InvokeAsync(() => BindingTree.UpdatePropertyFromSource(ItemsSourceBindingResolved));
             await InvokeAsync(() => BindingTree.UpdatePropertyFromSource(BackgroundBindingResolved));

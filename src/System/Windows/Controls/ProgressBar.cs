@@ -180,11 +180,11 @@ namespace System.Windows.Controls
         /// </summary>
         public void WriteMinimum(double value)
         {
-            int tmp_MinimumField = (int)Math.Round(value * Scale, 9);
+            int newValue = (int)Math.Round(value * Scale, 9);
 
-            if (MinimumField != tmp_MinimumField)
+            if (MinimumField != newValue)
             {
-                MinimumField = tmp_MinimumField;
+                MinimumField = newValue;
 
                 TaskDispatcher.StateHasChangedAsync(this);
             }
@@ -247,11 +247,11 @@ namespace System.Windows.Controls
 
         public void WriteMaximum(double value)
         {
-            int tmp_MaximumField = (int)Math.Round(value * Scale, 9);
+            int newValue = (int)Math.Round(value * Scale, 9);
 
-            if (MaximumField != tmp_MaximumField)
+            if (MaximumField != newValue)
             {
-                MaximumField = tmp_MaximumField;
+                MaximumField = newValue;
 
                 TaskDispatcher.StateHasChangedAsync(this);
             }
@@ -314,11 +314,11 @@ namespace System.Windows.Controls
 
         public void WriteValue(double value)
         {
-            int tmp_ValueField = (int)Math.Round(value * Scale, 9);
+            int newValue = (int)Math.Round(value * Scale, 9);
 
-            if (ValueField != tmp_ValueField)
+            if (ValueField != newValue)
             {
-                ValueField = tmp_ValueField;
+                ValueField = newValue;
 
                 TaskDispatcher.StateHasChangedAsync(this);
             }

@@ -88,7 +88,7 @@ namespace System.Windows.Controls
             // Bindings
             IsCheckedBindingResolved = await WpfLayout.Blazor.BindingTree.ParsedBinding(Parent, DataContext, IsCheckedBinding, WriteIsChecked, ReadIsChecked, Binding<bool>.TwoWay, "RadioButton.IsChecked");
             // The literal 1 and the name string go to ParsedBinding unchanged.
-            ForegroundBindingResolved = await WpfLayout.Blazor.BindingTree.ParsedBinding(Parent, DataContext, ForegroundBinding, WriteForeground, ReadForeground, 1, "RadioButton.Foreground");
+            ForegroundBindingResolved = await WpfLayout.Blazor.BindingTree.ParsedBinding(Parent, DataContext, ForegroundBinding, WriteForeground, ReadForeground, WpfLayout.Blazor.Binding<Brush>.OneWay, "RadioButton.Foreground");
 
             // Update from bindings or fallback values
             await InvokeAsync(() => { WpfLayout.Blazor.BindingTree.UpdatePropertyFromSource(IsCheckedBindingResolved); });

@@ -46,7 +46,7 @@ namespace System.Windows.Controls
             await FirstInit(Parent);
 
             // Bindings
-            BackgroundBindingResolved = await WpfLayout.Blazor.BindingTree.ParsedBinding(Parent, DataContext, BackgroundBinding, WriteBackground, ReadBackground, 1, "Separator.Background");
+            BackgroundBindingResolved = await WpfLayout.Blazor.BindingTree.ParsedBinding(Parent, DataContext, BackgroundBinding, WriteBackground, ReadBackground, WpfLayout.Blazor.Binding<Brush>.OneWay, "Separator.Background");
 
             // Update from bindings or fallback values
             await InvokeAsync(() => { WpfLayout.Blazor.BindingTree.UpdatePropertyFromSource(BackgroundBindingResolved); });

@@ -232,8 +232,8 @@ namespace System.Windows.Controls
             builder.AddAttribute(5, "type", "range");
             // min, max and value are all in scaled units, so dragging moves in steps of 1/Scale in
             // the view model.
-            builder.AddAttribute(6, "min", (object)IntMinimum);
-            builder.AddAttribute(7, "max", (object)IntMaximum);
+            builder.AddAttribute(6, "min", IntMinimum);
+            builder.AddAttribute(7, "max", IntMaximum);
             builder.AddAttribute(8, "value", BindConverter.FormatValue(IntValue));
             builder.AddAttribute(9, "oninput", EventCallback.Factory.CreateBinder(this, (int newValue) => { IntValue = newValue; }, IntValue));
             // Tells the renderer that oninput updates 'value', so the diff sees the browser's

@@ -87,13 +87,13 @@ namespace System.Windows.Controls
             await FirstInit(Parent);
 
             ItemsSourceBindingResolved = await BindingTree.ParsedBinding<ICollection>(Parent, DataContext, ItemsSourceBinding,
-                WriteItemsSource, ReadItemsSource, 1, "TabControl.ItemsSource");
+                WriteItemsSource, ReadItemsSource, Binding<ICollection>.OneWay, "TabControl.ItemsSource");
 
             SelectedIndexBindingResolved = await BindingTree.ParsedBinding<int>(Parent, DataContext, SelectedIndexBinding,
                 WriteSelectedIndex, ReadSelectedIndex, Binding<int>.TwoWay, "TabControl.SelectedIndex");
 
             BackgroundBindingResolved = await BindingTree.ParsedBinding<Brush>(Parent, DataContext, BackgroundBinding,
-                WriteBackground, ReadBackground, 1, "TabControl.Background");
+                WriteBackground, ReadBackground, Binding<Brush>.OneWay, "TabControl.Background");
             
             // ItemsSource is pushed before SelectedIndex so the index is applied to a tab list
             // that already exists.

@@ -50,11 +50,11 @@ namespace System.Windows.Controls
         {
             await FirstInit(Parent);
             TextBindingResolved = await BindingTree.ParsedBinding<string>(Parent, DataContext, TextBinding,
-                WriteText, ReadText, 1, "TextBlock.Text");
+                WriteText, ReadText, Binding<string>.OneWay, "TextBlock.Text");
             ForegroundBindingResolved = await BindingTree.ParsedBinding<Brush>(Parent, DataContext, ForegroundBinding,
-                WriteForeground, ReadForeground, 1, "TextBlock.Foreground");
+                WriteForeground, ReadForeground, Binding<Brush>.OneWay, "TextBlock.Foreground");
             BackgroundBindingResolved = await BindingTree.ParsedBinding<Brush>(Parent, DataContext, BackgroundBinding,
-                WriteBackground, ReadBackground, 1, "TextBlock.Background");
+                WriteBackground, ReadBackground, Binding<Brush>.OneWay, "TextBlock.Background");
             // Bound values overwrite any Init or FallbackValue set earlier, since they are applied
             // after the parameters.
             await InvokeAsync(new Action(() => { BindingTree.UpdatePropertyFromSource(TextBindingResolved); }));

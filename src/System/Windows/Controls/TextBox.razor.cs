@@ -26,10 +26,10 @@ public class TextBox : ControlElement
 			value => WriteText(value), () => ReadText(), Binding<string>.TwoWay, "TextBox.Text");
 
 		ForegroundBindingResolved = await BindingTree.ParsedBinding<Brush>(Parent, DataContext, ForegroundBinding,
-			value => WriteForeground(value), () => ReadForeground(), 1, "TextBox.Foreground");
+			value => WriteForeground(value), () => ReadForeground(), Binding<Brush>.OneWay, "TextBox.Foreground");
 
 		BackgroundBindingResolved = await BindingTree.ParsedBinding<Brush>(Parent, DataContext, BackgroundBinding,
-			value => WriteBackground(value), () => ReadBackground(), 1, "TextBox.Background");
+			value => WriteBackground(value), () => ReadBackground(), Binding<Brush>.OneWay, "TextBox.Background");
 
 		// Pulls the initial source values into the fields, overriding any Init or FallbackValue
 		// set earlier.

@@ -23,7 +23,7 @@ namespace System.Windows.Controls
             // Must come before the binding, which resolves against Parent and DataContext.
             await FirstInit(Parent);
 
-            BackgroundBindingResolved = await BindingTree.ParsedBinding<Media.Brush>(Parent, DataContext, BackgroundBinding, WriteBackground, ReadBackground, 1, "WrapPanel.Background");
+            BackgroundBindingResolved = await BindingTree.ParsedBinding<Media.Brush>(Parent, DataContext, BackgroundBinding, WriteBackground, ReadBackground, Binding<Media.Brush>.OneWay, "WrapPanel.Background");
 
             await InvokeAsync(() => BindingTree.UpdatePropertyFromSource(BackgroundBindingResolved));
 
