@@ -11,68 +11,13 @@ namespace WpfLayout
     /// </summary>
     public record FileDialogResult
     {
-        /// <summary>
-        /// Copy constructor used by `with` expressions. The arrays and the dictionary are copied by
-        /// reference, so both records share them.
-        /// </summary>
-        protected FileDialogResult(FileDialogResult original)
-        {
-            this.mode = original.mode;
-            this.FilePath = original.FilePath;
-            this.ContentBytes = original.ContentBytes;
-            this.FileContentBytesTable = original.FileContentBytesTable;
-        }
+        public FileDialogMode Mode { get; }
 
-        private readonly FileDialogMode mode;
-        public FileDialogMode Mode
-        {
-            get
-            {
-                return this.mode;
-            }
-        }
+        public string FilePath { get; set; }
 
-        private string filePath;
-        public string FilePath
-        {
-            set
-            {
-                this.filePath = value;
-            }
+        public byte[] ContentBytes { get; set; }
 
-            get
-            {
-                return this.filePath;
-            }
-        }
-
-        private byte[] contentBytes;
-        public byte[] ContentBytes
-        {
-            set
-            {
-                this.contentBytes = value;
-            }
-
-            get
-            {
-                return this.contentBytes;
-            }
-        }
-
-        private Dictionary<string, byte[]> fileContentBytesTable;
-        public Dictionary<string, byte[]> FileContentBytesTable
-        {
-            set
-            {
-                this.fileContentBytesTable = value;
-            }
-
-            get
-            {
-                return this.fileContentBytesTable;
-            }
-        }
+        public Dictionary<string, byte[]> FileContentBytesTable { get; set; }
 
         /// <summary>
         /// Gives an empty content array and an empty table, never null.
@@ -84,7 +29,7 @@ namespace WpfLayout
 
         public FileDialogResult(FileDialogMode mode, string filePath, byte[] contentBytes)
         {
-            this.mode = mode;
+            this.Mode = mode;
             this.FilePath = filePath;
             this.ContentBytes = contentBytes;
             this.FileContentBytesTable = new Dictionary<string, byte[]>();
@@ -95,7 +40,7 @@ namespace WpfLayout
         /// </summary>
         public FileDialogResult(FileDialogMode mode, Dictionary<string, byte[]> fileContentBytesTable)
         {
-            this.mode = mode;
+            this.Mode = mode;
             this.FilePath = string.Empty;
             this.ContentBytes = Array.Empty<byte>();
             this.FileContentBytesTable = fileContentBytesTable;
