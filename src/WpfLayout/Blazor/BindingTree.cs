@@ -21,8 +21,6 @@ namespace WpfLayout.Blazor
 
         public static async Task<Binding<T>> ParsedBinding<T>(object parent, object dataContext, string bindingString, Action<T> writeProperty, Func<T> readProperty, int defaultMode, string targetName)
         {
-            Binding<T> binding;
-
             // A binding string must be exactly "{Binding}" or start with "{Binding " and end with
             // "}"; anything else yields Binding<T>.None.
             string bindingStringStart = "{Binding ";
@@ -44,9 +42,7 @@ namespace WpfLayout.Blazor
                 return Binding<T>.None;
             }
 
-            binding = await ParsedBindingDetails(parent, dataContext, bindingDetailString, writeProperty, readProperty, defaultMode, targetName);
-
-            return binding;
+            return await ParsedBindingDetails(parent, dataContext, bindingDetailString, writeProperty, readProperty, defaultMode, targetName);
         }
 
         private static async Task<Binding<T>> ParsedBindingDetails<T>(object parent, object dataContext, string bindingDetailString, Action<T> writeProperty, Func<T> readProperty, int defaultMode, string targetName)
@@ -310,14 +306,14 @@ namespace WpfLayout.Blazor
 
                 // IndexOf finds the first dot, so the assembly name cannot contain dots while the
                 // namespace and property may.
-                int lastAssemblySeparator = assemblyDetails.IndexOf('.');
-                int lastTypeSeparator = typeDetails.IndexOf('.');
-                if (lastAssemblySeparator > 0 && lastTypeSeparator > 0)
+                int assemblySeparator = assemblyDetails.IndexOf('.');
+                int typeSeparator = typeDetails.IndexOf('.');
+                if (assemblySeparator > 0 && typeSeparator > 0)
                 {
-                    var assemblyName = assemblyDetails.Substring(0, lastAssemblySeparator).Trim();
-                    var namespaceName = assemblyDetails.Substring(lastAssemblySeparator + 1).Trim();
-                    var typeName = typeDetails.Substring(0, lastTypeSeparator).Trim();
-                    var propertyPath = typeDetails.Substring(lastTypeSeparator + 1).Trim();
+                    var assemblyName = assemblyDetails.Substring(0, assemblySeparator).Trim();
+                    var namespaceName = assemblyDetails.Substring(assemblySeparator + 1).Trim();
+                    var typeName = typeDetails.Substring(0, typeSeparator).Trim();
+                    var propertyPath = typeDetails.Substring(typeSeparator + 1).Trim();
 
                     var assembly = await AssemblyManager.LoadByName(assemblyName, dataContext.GetType());
 
@@ -344,9 +340,7 @@ namespace WpfLayout.Blazor
 
         public static object? TryFindStaticResourceConverterParameter(object parent, string converterParameter)
         {
-            var converterParameterResource = ResourceTree.FindResource(parent, converterParameter);
-
-            return converterParameterResource;
+            return ResourceTree.FindResource(parent, converterParameter);
         }
 
         public static List<PropertyInfo> GetPropertyPathFromStringPath(object dataContext, PropertyPath propertyPath)
@@ -392,13 +386,13 @@ namespace WpfLayout.Blazor
             int index = 0;
             do
             {
-                object? identity = propertyPath[index++].GetValue(value);
-                if (identity is null)
+                object? next = propertyPath[index++].GetValue(value);
+                if (next is null)
                 {
                     return null;
                 }
 
-                value = identity;
+                value = next;
             } while (index < propertyPath.Count);
 
             return value;
@@ -412,13 +406,13 @@ namespace WpfLayout.Blazor
             // the write.
             while (index + 1 < propertyPath.Count)
             {
-                object? identity = propertyPath[index++].GetValue(targetObj);
-                if (identity is null)
+                object? next = propertyPath[index++].GetValue(targetObj);
+                if (next is null)
                 {
                     return;
                 }
 
-                targetObj = identity;
+                targetObj = next;
             }
 
             PropertyInfo targetProp = propertyPath[index];

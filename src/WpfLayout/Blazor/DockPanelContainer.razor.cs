@@ -40,10 +40,10 @@ namespace WpfLayout.Blazor
             get
             {
                 string cell = Parent == null ? string.Empty : Parent.CellStyle(this);
-                string s_g_a = Child == null ? string.Empty : FrameworkElement.SingleGridDisplayAlignment(Child);
+                string alignment = Child == null ? string.Empty : FrameworkElement.SingleGridDisplayAlignment(Child);
                 string padding = (Child != null && Child.Visibility == Visibility.Collapsed) ? string.Empty : ControlTools.PaddingString(Padding);
                 string no_mouse = "pointer-events: none; ";
-                return cell + s_g_a + padding + no_mouse;
+                return cell + alignment + padding + no_mouse;
             }
         }
 

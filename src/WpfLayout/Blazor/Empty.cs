@@ -26,7 +26,7 @@ namespace WpfLayout.Blazor
             {
                 BackgroundBindingResolved =
                     await BindingTree.ParsedBinding( Parent, DataContext, BackgroundBinding,
-                                                    WriteBackground, ReadBackground, 1, "Empty.Background"
+                                                    WriteBackground, ReadBackground, Binding<Brush?>.OneWay, "Empty.Background"
                                                   );
                 await InvokeAsync(() => BindingTree.UpdatePropertyFromSource(BackgroundBindingResolved));
             }

@@ -29,8 +29,7 @@ namespace WpfLayout.Blazor
                 var type = container.GetType();
                 // The handler is looked up by name as a public method of the container's runtime
                 // type and bound to that container instance.
-                var m = (type.GetMethod(handlerName) ?? throw new MissingMemberException($"Event handler {handlerName} not found in {type}")).CreateDelegate<T>(container) ?? throw new MissingMemberException($"Event handler {handlerName} is not a valid avent handler in {type}");
-                result = m;
+                result = (type.GetMethod(handlerName) ?? throw new MissingMemberException($"Event handler {handlerName} not found in {type}")).CreateDelegate<T>(container) ?? throw new MissingMemberException($"Event handler {handlerName} is not a valid avent handler in {type}");
             }
 
             return result;

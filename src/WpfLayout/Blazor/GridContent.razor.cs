@@ -54,10 +54,10 @@ namespace WpfLayout.Blazor
             get
             {
                 string cell = $"grid-row: {Row + 1} / span {RowSpan}; grid-column: {Column + 1} / span {ColumnSpan}; z-index: {ZIndex}; ";
-                string s_g_a = Child == null ? string.Empty : FrameworkElement.SingleGridDisplayAlignment(Child);
+                string alignment = Child == null ? string.Empty : FrameworkElement.SingleGridDisplayAlignment(Child);
                 string padding = (Child != null && Child.Visibility == Visibility.Collapsed) ? string.Empty : ControlTools.PaddingString(Padding);
                 string no_mouse = "pointer-events: none; ";
-                return cell + s_g_a + padding + no_mouse;
+                return cell + alignment + padding + no_mouse;
             }
         }
 

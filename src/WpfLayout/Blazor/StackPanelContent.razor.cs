@@ -48,14 +48,14 @@ namespace WpfLayout.Blazor
             {
                 // Alignment styling is added only after a child has registered through AddChild.
                 // Before that, the wrapper gets padding and pointer-events only.
-                string s_g_a = Child == null ? string.Empty : FrameworkElement.SingleGridDisplayAlignment(Child);
+                string alignment = Child == null ? string.Empty : FrameworkElement.SingleGridDisplayAlignment(Child);
                 // A collapsed child loses the wrapper padding too, so a collapsed element leaves
                 // no padded gap in the stack.
                 string padding = (Child != null && Child.Visibility == Visibility.Collapsed) ? string.Empty : ControlTools.PaddingString(Padding);
                 // Pointer-events is inherited in CSS, so content inside receives mouse events only
                 // if its own style sets pointer-events again.
                 string no_mouse = "pointer-events: none; ";
-                return s_g_a + padding + no_mouse;
+                return alignment + padding + no_mouse;
             }
         }
     

@@ -27,11 +27,11 @@ namespace WpfLayout.Blazor
             // The loader is handed to the assembly manager on every call.
             AssemblyManager.Init(AssemblyLoader);
 
-            var a = await AssemblyManager.LoadByName(Assembly);
+            var assembly = await AssemblyManager.LoadByName(Assembly);
 
-            var t = a.GetType(FullTypeName) ?? throw new System.TypeLoadException($"Type {FullTypeName} not found in assembly {a}.");
+            var type = assembly.GetType(FullTypeName) ?? throw new System.TypeLoadException($"Type {FullTypeName} not found in assembly {assembly}.");
 
-            ResolvedSelector = System.Activator.CreateInstance(t) as DataTemplateSelector ?? throw new System.TypeLoadException($"Type {FullTypeName} in assembly {a} is not a valid template selector.");;
+            ResolvedSelector = System.Activator.CreateInstance(type) as DataTemplateSelector ?? throw new System.TypeLoadException($"Type {FullTypeName} in assembly {assembly} is not a valid template selector.");
         }
 
 

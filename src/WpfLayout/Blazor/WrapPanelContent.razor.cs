@@ -47,14 +47,14 @@ namespace WpfLayout.Blazor
             {
                 // No alignment styling until a child has called AddChild. A null Child yields
                 // padding and pointer-events only.
-                string s_g_a = Child == null ? string.Empty : FrameworkElement.SingleGridDisplayAlignment(Child);
+                string alignment = Child == null ? string.Empty : FrameworkElement.SingleGridDisplayAlignment(Child);
                 // Padding is omitted while the child is Collapsed, so a collapsed item does not
                 // leave a padded hole in the wrap flow.
                 string padding = (Child != null && Child.Visibility == Visibility.Collapsed) ? string.Empty : ControlTools.PaddingString(Padding);
                 // Pointer-events is inherited, so inner elements get mouse events only when their
                 // own style sets pointer-events again.
                 string no_mouse = "pointer-events: none; ";
-                return s_g_a + padding + no_mouse;
+                return alignment + padding + no_mouse;
             }
         }
     
