@@ -77,7 +77,7 @@ namespace System.Windows
             parent?.AddChild(this);
             // The element counts as docked only when its parent is a DockPanelContainer inside a
             // DockPanel, with a Dock other than "None".
-            this.IsParentDock = (parent is DockPanelContainer) && (parent as DockPanelContainer).Parent != null && (parent as DockPanelContainer).Dock != "None";
+            this.IsParentDock = parent is DockPanelContainer dockPanelContainer && dockPanelContainer.Parent != null && dockPanelContainer.Dock != "None";
 
             // The data context is taken from the parent before any binding is parsed, because each
             // binding resolves against it.
@@ -163,8 +163,8 @@ namespace System.Windows
             if (EnableEvents) {
                 // GetBounds returns RectBound.Invalid while Self is unset, and the NaN check below
                 // decides whether the values are used.
-                RectBound b = await GetBounds();
-                double actualWidth = b.width, actualHeight = b.height;
+                RectBound bounds = await GetBounds();
+                double actualWidth = bounds.width, actualHeight = bounds.height;
 
                 // A measurement with a NaN side is ignored whole, so the stored size never goes
                 // back to NaN once it has been set.

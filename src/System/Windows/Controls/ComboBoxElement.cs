@@ -234,13 +234,13 @@ namespace System.Windows.Controls
 		{
 			if( ItemsSourceField != value )
 			{
-				if( ItemsSourceField is Collections.Specialized.INotifyCollectionChanged collection )
-					collection.CollectionChanged -= OnCollectionChanged;
+				if( ItemsSourceField is Collections.Specialized.INotifyCollectionChanged oldCollection )
+					oldCollection.CollectionChanged -= OnCollectionChanged;
 
 				ItemsSourceField = value;
 
-				if( ItemsSourceField is Collections.Specialized.INotifyCollectionChanged collection2 )
-					collection2.CollectionChanged += OnCollectionChanged;
+				if( ItemsSourceField is Collections.Specialized.INotifyCollectionChanged newCollection )
+					newCollection.CollectionChanged += OnCollectionChanged;
 
 				// Containers are rebuilt from scratch; selection index is left untouched.
 				ItemContainerGenerator.Clear();

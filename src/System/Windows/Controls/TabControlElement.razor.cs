@@ -184,16 +184,16 @@ namespace System.Windows.Controls
             {
                 // The handler is unsubscribed from the old collection first, so its later changes
                 // cannot reach this control.
-                if (ItemsSourceField is INotifyCollectionChanged observable)
+                if (ItemsSourceField is INotifyCollectionChanged oldCollection)
                 {
-                    observable.CollectionChanged -= OnCollectionChanged;
+                    oldCollection.CollectionChanged -= OnCollectionChanged;
                 }
 
                 ItemsSourceField = value;
 
-                if (ItemsSourceField is INotifyCollectionChanged observable2)
+                if (ItemsSourceField is INotifyCollectionChanged newCollection)
                 {
-                    observable2.CollectionChanged += OnCollectionChanged;
+                    newCollection.CollectionChanged += OnCollectionChanged;
                 }
 
                 // Tab containers are rebuilt from scratch for the new collection, starting at
